@@ -4,7 +4,6 @@ using Bloomberg.SmartClient.WpfHost;
 using Common.utilities;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
-using BBGTouchLibrary;
 using System.Windows.Media.Imaging;
 using System.Drawing;
 using System.IO;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using Common.util;
 using Common.configuration;
 using Common.controllers;
 using NodeLinkChart.Visual;
@@ -17,7 +16,6 @@ using NodeLinkChart.Model;
 using System.IO;
 using System.Windows.Interop;
 using System.Xml;
-using CommonWPF.Util;
 using CommonWPF;
 
 

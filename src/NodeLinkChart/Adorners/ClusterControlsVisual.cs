@@ -1,17 +1,13 @@
-using Common.Log;
 using CommonWPF;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using NodeLinkChart.Model;
-using NodeLinkChart.Ontology;
 using NodeLinkChart.configuration;
 
 using System.Windows.Shapes;
 using System.Windows.Media.Effects;
-using Common.Licensing;
-using Common.Application;
 using System.Windows.Data;
 
 

@@ -1,4 +1,3 @@
-using NodeLinkChart.Core;
 using Common.utilities;
 
 

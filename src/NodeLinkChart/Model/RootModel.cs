@@ -4,14 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using NodeLinkChart.configuration;
-using NodeLinkChart.styles;
 using NodeLinkChart.Layout;
 using System.Xml.Serialization;
 using System.Data;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using NodeLinkChart.Layout.polarCoordinates;
-using Common.shapes;
 using Common.data;
 using System.Diagnostics;
 

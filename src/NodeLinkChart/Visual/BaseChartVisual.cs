@@ -11,8 +11,6 @@ using NodeLinkChart.Layout;
 using NodeLinkChart.Model;
 
 using CommonWPF;
-using BDE = BDEWrapper.net;
-using Common;
 using Common.utilities;
 using System.Windows.Shapes;
 using System.Windows.Threading;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using Common.data.CarbonRenderer;
-using Common.data.Carbon;
 using NodeLinkChart.Model;
 
 namespace NodeLinkChart.Visual

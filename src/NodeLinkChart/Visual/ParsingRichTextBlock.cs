@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Common.utilities;
 using System.Windows.Documents;
-using Common.Licensing;
 using CommonWPF;
-using Common.Application;
 
 namespace NodeLinkChart.Visual
 {

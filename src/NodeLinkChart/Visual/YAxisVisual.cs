@@ -1,5 +1,4 @@
 using Common.data;
-using Common.core;
 using Common.utilities;
 using System.Windows.Media;
 using System.Windows;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using NodeLinkChart.extension;
 using Common.configuration;
 using Common.utilities;
 

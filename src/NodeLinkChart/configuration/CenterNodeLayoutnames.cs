@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using NodeLinkChart.extension;
 using Common.configuration;
 using Common.utilities;
 

@@ -1,8 +1,5 @@
 using System;
 using System.Xml;
-using Bloomberg.SmartClient.ClientServices.Logging;
-using Bloomberg.SmartClient.ClientServices.Logging.Attributes;
-using Common;
 using Common.configuration;
 using NodeLinkChart.Model.ClusterChart;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Common.configuration;
-using Common.util;
 
 namespace NodeLinkChart.configuration
 {

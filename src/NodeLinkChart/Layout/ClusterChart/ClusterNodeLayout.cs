@@ -5,7 +5,6 @@ using NodeLinkChart.Visual;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using NodeLinkChart.Util;
 
 namespace NodeLinkChart.Layout.ClusterChart
 {

@@ -11,7 +11,6 @@ using CommonWPF.Visuals;
 using NodeLinkChart.Model;
 using Common.models;
 using NodeLinkChart.configuration.ClusterChart;
-using NodeLinkChart.configuration.chartMenu;
 using NodeLinkChart.Layout.ClusterChart;
 
 namespace NodeLinkChart.Layout.ClusterChart {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using Talrotro.Fasttype.Utility;
 using NodeLinkChart.Model;
 using NodeLinkChart.Visual;
 using NodeLinkChart.Layout.PearlChart;

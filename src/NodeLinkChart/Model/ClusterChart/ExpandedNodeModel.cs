@@ -5,12 +5,9 @@ namespace NodeLinkChart.Model.ClusterChart
     using System.Windows.Media;
     using System.Windows.Media.Effects;
     using System.Windows.Threading;
-    using Bloomberg.CAT.Visualization.Commands.NodeLinkChart;
     using NodeLinkChart.Common.models;
     using NodeLinkChart.Visual;
     using CommonWPF;
-    using Preferences;
-    using CommonWPF.views;
 
     /// <summary>
     /// Node data for an expanded cluster-chart node: background and border brushes derived from a

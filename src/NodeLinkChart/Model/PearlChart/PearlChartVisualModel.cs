@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using NodeLinkChart.configuration.PearlChart;
-using NodeLinkChart.Clustering;
 
 namespace NodeLinkChart.Model.PearlChart {
     /// <summary>

@@ -4,7 +4,6 @@ using CommonWPF;
 using NodeLinkChart.Layout;
 using NodeLinkChart.Model;
 using NodeLinkChart.Model.ClusterChart;
-using NodeLinkChart.Renderers;
 using JalvoRa;
 using System;
 using System.Collections.Generic;

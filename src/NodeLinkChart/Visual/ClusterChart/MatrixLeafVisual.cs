@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Common.data.CarbonRenderer;
-using Common.data.Carbon;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Windows.Controls;
@@ -9,7 +7,6 @@ using System.Windows;
 using System.Windows.Media.Effects;
 using NodeLinkChart.Model;
 using NodeLinkChart.Model.ClusterChart;
-using NodeLinkChart.Model.Links;
 
 namespace NodeLinkChart.Visual.ClusterChart
 {

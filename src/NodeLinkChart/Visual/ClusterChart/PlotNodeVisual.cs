@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using NodeLinkChart.Layout;
 using NodeLinkChart.Model;
-using NodeLinkChart.Layout.Utilities;
 using System.Data;
 using Common.utilities;
 using System.Windows.Documents;
@@ -17,7 +16,6 @@ using System.Windows.Media.Animation;
 using CommonWPF;
 using CommonWPF.Visuals;
 using System.Windows.Shapes;
-using NodeLinkChart.Layout.Extension;
 using NodeLinkChart.Adorners;
 using System.Windows.Input;
 

@@ -5,7 +5,6 @@ using System.Windows.Shapes;
 using System.Windows.Media.Effects;
 using Common.utilities;
 using CommonWPF;
-using Common.traits;
 using NodeLinkChart.Model;
 
 namespace NodeLinkChart.Visual.ClusterChart

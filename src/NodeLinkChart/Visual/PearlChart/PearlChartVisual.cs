@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CommonWPF;
-using Common.utilities.Logging;
 using System.Windows.Media;
 using NodeLinkChart.Layout;
 using NodeLinkChart.Model;
@@ -14,7 +13,6 @@ using System.Windows.Data;
 using Common.utilities;
 using System.Windows.Shapes;
 using System.Windows.Media.Animation;
-using NodeLinkChart.Model.LevelSpiral;
 
 namespace NodeLinkChart.Visual.PearlChart
 {
