@@ -51,7 +51,7 @@ namespace NodeLinkChart {
                     // The whole resource is read in one call, and its bytes are decoded as UTF-8
                     // schema text.
                     stream.Read(schemaBytes, 0, (int)stream.Length);
-                    string strSchema = Encoding.UTF8.GetString(schemaBytes);
+                    string strSchema = System.Text.Encoding.UTF8.GetString(schemaBytes);
                     _exceptionSchema = new BloombergLP.BDE.bdemSchema(strSchema);
                 } else {
                     Trace.WriteLine("Could not load exception xsd resource", "ERROR");
@@ -65,7 +65,7 @@ namespace NodeLinkChart {
             // Setting the resolver to null keeps external entities and DTDs in the incoming data
             // from being fetched.
             doc.XmlResolver = null;
-            doc.LoadXml(new string(Encoding.UTF8.GetChars(dataXml)));
+            doc.LoadXml(new string(System.Text.Encoding.UTF8.GetChars(dataXml)));
             // Only the first element named after the schema is kept; if none is found the result
             // is null and the message is dropped.
             XmlNode node = doc.SelectSingleNode(string.Format("//{0}",recordName));
@@ -79,7 +79,7 @@ namespace NodeLinkChart {
             BloombergLP.BDE.bcemAggregate update = new BloombergLP.BDE.bcemAggregate(schema, schemaName);
             update.XmlDecode(xml);
             update.BerEncode();
-            _chart.SetData(schemaName, version, configuration.Encoding.Ber, update.BerEncode());
+            _chart.SetData(schemaName, version, Encoding.Ber, update.BerEncode());
         }
 
         /// <summary>
@@ -98,14 +98,14 @@ namespace NodeLinkChart {
                 berData = update.BerEncode();
                 }
             } else if (encoding == MessageEncoding.Ber64) {
-                berData = System.Convert.FromBase64String(new string(Encoding.UTF8.GetChars(data)));
+                berData = System.Convert.FromBase64String(new string(System.Text.Encoding.UTF8.GetChars(data)));
             } else if (encoding == MessageEncoding.Ber) {
                 berData = data;
             }
             if(berData != null)
             _chart.Dispatcher.Invoke(new Action(() => {
                 try {
-                    _chart.SetData(schemaName, version, configuration.Encoding.Ber, berData);
+                    _chart.SetData(schemaName, version, Encoding.Ber, berData);
                 }
                 catch (Exception ex) {
                     //embed actual exception in RS
@@ -119,15 +119,15 @@ namespace NodeLinkChart {
             }));
         }
 
-        private void OnTalkBack(string schemaName, Version schemaVersion, configuration.Encoding encoding, byte[] data) {
+        private void OnTalkBack(string schemaName, Version schemaVersion, Encoding encoding, byte[] data) {
             byte[] berData = null;
             // Talkback in XML is only sent when the chart knows the schema. Any other encoding is
             // passed on unchanged as BER.
-            if (encoding == configuration.Encoding.Xml) {
+            if (encoding == Encoding.Xml) {
                 BloombergLP.BDE.bdemSchema schema = _chart.getSchema(schemaVersion, schemaName);
                 if (schema != null) {
                 BloombergLP.BDE.bcemAggregate update = new BloombergLP.BDE.bcemAggregate(schema, schemaName);
-                update.XmlDecode(Encoding.UTF8.GetString(data));
+                update.XmlDecode(System.Text.Encoding.UTF8.GetString(data));
                 berData = update.BerEncode();
                 }
             } else {

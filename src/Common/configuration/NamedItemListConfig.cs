@@ -33,7 +33,7 @@ namespace Common.configuration
         {
         }
 
-        public NamedItemListConfig(object parent, string root, string nodeName, ParseAttribute attributeParser, ParseChild childParser, NamedItemFactory factory)
+        public NamedItemListConfig(object parent, string root, string nodeName, ParseAttribute attributeParser, ParseChild childParser, NamedItemFactory factory = null)
         {
             this.parent = parent;
             this.root = root;

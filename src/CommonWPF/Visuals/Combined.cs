@@ -365,6 +365,20 @@ namespace Common.configuration
     void parseFrag(XmlTextReader xmlDoc);
   }
 
+  /// <summary>A note for readers of a configuration element; metadata only.</summary>
+  public class RuntimeConfigurationCommentAttribute : Attribute
+  {
+    public RuntimeConfigurationCommentAttribute(string comment) { Comment = comment; }
+    public string Comment { get; private set; }
+  }
+
+  /// <summary>The item type of a configuration collection; metadata only.</summary>
+  public class CollectionItemTypeAttribute : Attribute
+  {
+    public CollectionItemTypeAttribute(Type itemType) { ItemType = itemType; }
+    public Type ItemType { get; private set; }
+  }
+
   public interface IRampDefinition
   {
     string rampId { get; set; }
@@ -493,6 +507,9 @@ namespace NodeLinkChart.Adorners
 	public enum ControlEventType { Undefined, Expand, Collapse }
 
 	public enum AdornerPlacement { Unspecified, In, OutHorizontally, OutVertically};
+
+	/// <summary>The cells of a 3x3 grid, numbered row by row from 1.</summary>
+	public enum AdornerPosition { TopLeft = 1, TopCenter, TopRight, MiddleLeft, Center, MiddleRight, BottomLeft, BottomCenter, BottomRight }
 }
 
 namespace NodeLinkChart.Layout
@@ -537,6 +554,9 @@ namespace NodeLinkChart.Layout
 	}
 
 	public enum LayoutStrategies { Clockwise, Zone, ZoneClusters }
+
+	/// <summary>The levels of a pearl chart's visual lists.</summary>
+	public enum ElementVisual { Node = 0, NodeToIntermediateLink = 1, IntermediateNode = 2, IntermediateToLeafLink = 3, LeafNode = 4 }
 
 	public enum LayoutTypes { PearlChartLayout, ClusterChart}
 
@@ -846,7 +866,7 @@ namespace NodeLinkChart.Visual
 
 	public enum ScrollDirection { ScrollTowardsBeginning, ScrollTowardsEnd }
 
-    public enum Volume { Normal, Small, Tiny }
+    public enum Volume { Normal, Small, Tiny, Unshown }
     public interface IVolumable
     {
         Volume CurrentVolumn { get; set; }

@@ -486,7 +486,7 @@ namespace JalvoRa.DataGridView
                                 direction = ListSortDirection.Ascending;
                             }
                         }
-                        string sortBy = getColumn.SortProperty;
+                        object sortBy = getColumn.SortProperty;
 
                         // Sort adds to the existing sort keys rather than clearing them when a
                         // custom comparer is used.

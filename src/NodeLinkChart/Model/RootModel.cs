@@ -586,7 +586,7 @@ namespace NodeLinkChart.Model
 
         #endregion
 
-        public String ReplaceText(String text, INodeLinkElement element, String lookupTable, Boolean replaceNewLines, List<TextFormat> formatting)
+        public String ReplaceText(String text, INodeLinkElement element, String lookupTable, Boolean replaceNewLines = true, List<TextFormat> formatting = null)
 		{ 
 			// Null or empty templates give an empty string, so BuildItemList can always split the
 			// result.

@@ -739,7 +739,7 @@ namespace NodeLinkChart.Visual
                     list[0].Visibility = Visibility.Visible;
                 }
             }
-            else if (layout == CenterNodeLayout.Table)
+            else if (layout == CenterNodeLayout.List)
             {
                 // All three areas share one divider border. If more than one area uses Table, each
                 // call takes the border over again, and the area populated last keeps it.
@@ -823,7 +823,7 @@ namespace NodeLinkChart.Visual
             string txt;
             // The bullet prefix is added only in Table layout and only when the start string is
             // not empty; Fade items show the bare template.
-            if (layout == CenterNodeLayout.Table &&
+            if (layout == CenterNodeLayout.List &&
                 TableItemStartString.Length > 0)
             {
                 txt = string.Format("{0} {1}",

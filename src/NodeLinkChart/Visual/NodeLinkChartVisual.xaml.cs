@@ -221,8 +221,8 @@ namespace NodeLinkChart.Visual
             bool newchart = false;
             switch (model.LayoutType)
             {
-                case LayoutTypes.Pearl:
-                    if (chart == null || chart.LayoutType != LayoutTypes.Pearl)
+                case LayoutTypes.PearlChartLayout:
+                    if (chart == null || chart.LayoutType != LayoutTypes.PearlChartLayout)
                     {
                         if (chart != null)
                         {

@@ -213,7 +213,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             cleanUp();
             // Only categorical x axes are laid out. For any other axis type the map stays empty
             // and the Y extremes keep their previous values.
-            if (xAxis.Type != Visual.XAxisType.CategoricalLabels)
+            if (xAxis.Type != Visual.AxisType.Categorical)
                 return;
             
             // initialize column entries in alphabetical order
@@ -470,7 +470,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             rect.StrokeThickness = st;
             rect.Fill = createOppositeBrush(Colors.Transparent, Colors.Black);
             updateOppositeBox(rect, width, height, posSide);
-            AnnotationHandler.addAnnotation((UIElement)rect);
+            AnnotationHandler.addAnnotation(rect);
             return rect;
         }
 

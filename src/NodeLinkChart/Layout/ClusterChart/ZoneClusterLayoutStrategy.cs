@@ -649,14 +649,14 @@ namespace NodeLinkChart.Layout.ClusterChart
             // on them.
             computeSizeInvariants(visuals, arrangeSize);
             computeIntermediateSizes();
-            positionCenter(visuals[0][0]);
+            positionCenter((ISimpleNodeVisual)visuals[0][0]);
             positionClusters();
             positionIntermediates();
 
 
             // HiddenNodes is refilled by placeClusters and placeIntermediates.
             HiddenNodes.Clear();
-            placeCenterNode(visuals[0][0]);
+            placeCenterNode((ISimpleNodeVisual)visuals[0][0]);
             placeClusters(false);
             placeIntermediates();
             placeLinks(visuals);
@@ -718,7 +718,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             _nodeInfo.Clear();
             rebuildSides();
 
-            _centerZone.node = visuals[0][0];
+            _centerZone.node = (ISimpleNodeVisual)visuals[0][0];
             _centerZone.Hidden = false; // can't be hidden
             // The center is registered so that links from it can find their source info.
             _nodeInfo[visuals[0][0].getKey()] = _centerZone;
@@ -728,7 +728,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             {
                 for (int j = 0; j < visuals[i].Count; j++)
                 {
-                    ISimpleNodeVisual child = visuals[i][j];
+                    ISimpleNodeVisual child = (ISimpleNodeVisual)visuals[i][j];
 
                     // Nodes without a usable hint go to the bottom side.
                     hintOutCode = OutCodes.Bottom;

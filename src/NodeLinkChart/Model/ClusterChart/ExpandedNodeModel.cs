@@ -5,7 +5,7 @@ namespace NodeLinkChart.Model.ClusterChart
     using System.Windows.Media;
     using System.Windows.Media.Effects;
     using System.Windows.Threading;
-    using NodeLinkChart.Common.models;
+    using Common.models;
     using NodeLinkChart.Visual;
     using CommonWPF;
 

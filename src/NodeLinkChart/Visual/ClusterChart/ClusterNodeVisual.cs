@@ -180,7 +180,7 @@ namespace NodeLinkChart.Visual.ClusterChart {
 
             // The plus appears only while the layout shows fewer leaves than there are out-links.
             // The minus appears while any leaves are hidden or the node is expanded.
-            if (_layout.VisibleNodeCount < getElement().getOutLinks().Count) {
+            if (_layout.VisibleNodeCount < ((INodeModel)getElement()).getOutLinks().Count) {
                 // show plus and minus
                 _plus.Visibility = Visibility.Visible;
                 _minus.Visibility = Visibility.Visible;
@@ -311,7 +311,7 @@ namespace NodeLinkChart.Visual.ClusterChart {
 
             // The glow colour is recalculated from the children only once after each new
             // structure, and only when a default sub-model exists.
-            if (_subDefaultModel != null && getElement().getOutLinks().Count>0 && _newStructure) {
+            if (_subDefaultModel != null && ((INodeModel)getElement()).getOutLinks().Count>0 && _newStructure) {
                 //Groups must have a model for this to work
                 updateActiveAlertFromChildren();
                 _newStructure = false;
@@ -654,14 +654,14 @@ namespace NodeLinkChart.Visual.ClusterChart {
             _titleDecorator.Child = titleLabel;
             _content.Children.Add(_titleDecorator);
 
-            if (getElement().getOutLinks().Count == 0) {
+            if (((INodeModel)getElement()).getOutLinks().Count == 0) {
                 Clickable = false;
                 return;
             }
             Clickable = true;
 
             int i = 0;
-            foreach (LinkModel link in getElement().getOutLinks()) {
+            foreach (LinkModel link in ((INodeModel)getElement()).getOutLinks()) {
                 ISimpleNodeVisual leafvis;
                 ISimpleLinkVisual linkvis;
                 createLeaf(link, out leafvis, out linkvis);
@@ -749,10 +749,10 @@ namespace NodeLinkChart.Visual.ClusterChart {
 
             // This assumes the attached children match the first out-links in order, as
             // updateStructure and GetNextLeaf create them.
-            if (attachedAlertChildren.Count < getElement().getOutLinks().Count) {
+            if (attachedAlertChildren.Count < ((INodeModel)getElement()).getOutLinks().Count) {
                 // check unattached children
-                for (int i = attachedAlertChildren.Count; i < getElement().getOutLinks().Count; i++) {
-                    INodeModel child = getElement().getOutLinks()[i].getTargetNode();
+                for (int i = attachedAlertChildren.Count; i < ((INodeModel)getElement()).getOutLinks().Count; i++) {
+                    INodeModel child = ((INodeModel)getElement()).getOutLinks()[i].getTargetNode();
                     BaseVisualModel childVis = BaseChartVisualModel.getVisualModel(child, _subModelMap, _subDefaultModel);
                     if (childVis == null) {
                         continue;
@@ -888,7 +888,7 @@ namespace NodeLinkChart.Visual.ClusterChart {
         public void ResetProvider() {
             // The index starts at -1 so the first GetNextLeaf call moves to leaf 0.
             _curLeafId = -1;
-            if (getElement().getOutLinks().Count < 1) {
+            if (((INodeModel)getElement()).getOutLinks().Count < 1) {
                 _atEnd = true;
                 return;
             }
@@ -908,7 +908,7 @@ namespace NodeLinkChart.Visual.ClusterChart {
             // _atEnd is set once the index reaches the last out-link (Count - 1), so with 3 links
             // the third call returns index 2 and marks the end; a fourth call returns null without
             // advancing.
-            _atEnd = _curLeafId >= getElement().getOutLinks().Count - 1;
+            _atEnd = _curLeafId >= ((INodeModel)getElement()).getOutLinks().Count - 1;
             if (_curLeafId < _clusterLeafVisuals.Count) {
                 return _clusterLeafVisuals[_curLeafId];
             }
@@ -921,7 +921,7 @@ namespace NodeLinkChart.Visual.ClusterChart {
             }
             ISimpleNodeVisual newLeaf;
             ISimpleLinkVisual newLink;
-            createLeaf(getElement().getOutLinks()[_curLeafId], out newLeaf, out newLink);
+            createLeaf(((INodeModel)getElement()).getOutLinks()[_curLeafId], out newLeaf, out newLink);
             if (_subModelMap != null) {
                 newLeaf.applyProperties(BaseChartVisualModel.getVisualModel(
                     newLeaf.getElement(), _subModelMap, _subDefaultModel));
@@ -977,7 +977,7 @@ namespace NodeLinkChart.Visual.ClusterChart {
         #region INodeVisual Members
 
         public int NodeCount {
-            get { return getElement().getOutLinks().Count; }
+            get { return ((INodeModel)getElement()).getOutLinks().Count; }
         }
 
         #endregion

@@ -82,7 +82,7 @@ namespace NodeLinkChart.Visual.ClusterChart
         public override void applyProperties(NodeLinkChart.Model.BaseVisualModel model)
         {
             base.applyProperties(model);
-            NodeLinkChart.Model.Chart mainModel = model.Model.MainModel;
+            RootModel mainModel = model.Model.MainModel;
             Object tmpObj;
             INodeLinkElement element = getElement();
             if (model.getPropertyValue<Object>("tooltip", out tmpObj))

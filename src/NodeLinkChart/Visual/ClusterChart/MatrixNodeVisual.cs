@@ -423,7 +423,7 @@ namespace NodeLinkChart.Visual.ClusterChart
             // initialize the number of columns
             for (i = 0; i < _numColumns; i++)
             {
-                ColumnDefinition column = new ColumnDefinition ();
+                System.Windows.Controls.ColumnDefinition column = new System.Windows.Controls.ColumnDefinition ();
 
                 // if this column contains the zero of the X Axis, 
                 // make it the size of the axis        
@@ -463,7 +463,7 @@ namespace NodeLinkChart.Visual.ClusterChart
             int j;
             int dotRow;
             double normalizedTrueSize;
-            foreach (PlotNodeVisual plotNode in LeafVisuals)
+            foreach (ISimpleNodeVisual plotNode in LeafVisuals)
             {
                 dot = plotNode as MatrixLeafVisual;
 

@@ -96,7 +96,7 @@ namespace NodeLinkChart.Visual.ClusterChart
         public override void applyProperties(BaseVisualModel model)
         {
             base.applyProperties(model);
-            MainModel mainModel = model.Model.MainModel;
+            RootModel mainModel = model.Model.MainModel;
             object objValue;
             INodeLinkElement e = getElement();
 

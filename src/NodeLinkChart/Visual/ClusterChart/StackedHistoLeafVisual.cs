@@ -101,7 +101,7 @@ namespace NodeLinkChart.Visual.ClusterChart
         {
             base.applyProperties(model);
 
-            INodeLinkModel nodeModel = model.Model.MainModel;
+            RootModel nodeModel = model.Model.MainModel;
 
             INodeLinkElement element = getElement();
             

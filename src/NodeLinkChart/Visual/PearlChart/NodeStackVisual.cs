@@ -138,7 +138,7 @@ namespace NodeLinkChart.Visual.PearlChart
             edges[(int)PointDirection.PointUp].Freeze();
 
             //none
-            edges[(int)PointDirection.None] = null;
+            edges[(int)PointDirection.PointNowhere] = null;
         }
 
         #endregion
