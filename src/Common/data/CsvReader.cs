@@ -181,14 +181,12 @@ namespace Common.data
 
                     if (strCSVLine[i] == '"')
                     {
-                        j = i;
                         // find the matching quote character
-                        do
-                        {
-                            // Skips doubled quotes ("") inside a quoted field. The loop continues
-                            // while the quote found is followed by another quote.
-                            j = strCSVLine.IndexOf('"', j + 1);
-                        }	while(j + 1 != strCSVLine.Length && strCSVLine[j + 1] == '"');
+                        j = strCSVLine.IndexOf('"', i + 1);
+                        // Skips doubled quotes ("") inside a quoted field: the search goes on
+                        // past the pair while the quote found is followed by another quote.
+                        while (j != -1 && j + 1 != strCSVLine.Length && strCSVLine[j + 1] == '"')
+                            j = strCSVLine.IndexOf('"', j + 2);
 
                         // A quoted field with no closing quote is read as an unquoted field,
                         // running from the opening quote up to the next comma.
