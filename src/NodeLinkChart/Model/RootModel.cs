@@ -293,9 +293,8 @@ namespace NodeLinkChart.Model
                 DataTableEx dtEx = linkTable as DataTableEx;
                 if (dtEx != null)
                 {
-                    // Each successful build attaches this handler again without detaching it
-                    // first, so the same link table can hold it more than once after repeated
-                    // builds.
+                    // Detached first, so repeated builds on the same link table hold it once.
+                    dtEx.RowsAdded -= this.linkTableEx_RowsAdded;
                     dtEx.RowsAdded += this.linkTableEx_RowsAdded;
                 }
 
