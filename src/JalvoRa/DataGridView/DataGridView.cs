@@ -128,6 +128,8 @@ namespace JalvoRa.DataGridView
             VirtualizingStackPanel.SetVirtualizationMode(this, VirtualizationMode.Recycling);
             _gridViewColumnPropertyChanged = new PropertyChangedEventHandler(DataGridViewPropertyChanged);
             _layoutManager = new DataGridViewLayoutManager(this);
+            // The template with the title and page parts comes from the enclosing resources.
+            SetResourceReference(StyleProperty, typeof(DataGridView));
             SnapsToDevicePixels = true;
             Loaded += OnLoad;
         }
