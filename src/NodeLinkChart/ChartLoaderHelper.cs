@@ -217,20 +217,21 @@ namespace NodeLinkChart
             // Without a table configuration no CSV file is loaded.
             if (tblxml == null)
             {
+                _chart.resumeLogging();
                 return;
             }
             cnt = 0;
             foreach (String table in tables)
             {
                 String csvfile = csvfiles[cnt];
-                SendDataToChart(tblxml, csvfile, path, table, false);
+                SendDataToChart(tblxml, table, path, csvfile, false);
                 cnt++;
             }
             cnt = 0;
             foreach (String table in tablesadd)
             {
                 String csvfile = csvaddfiles[cnt];
-                SendDataToChart(tblxml, csvfile, path, table, true);
+                SendDataToChart(tblxml, table, path, csvfile, true);
                 cnt++;
             }
             _chart.resumeLogging();
