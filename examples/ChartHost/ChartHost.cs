@@ -1,0 +1,93 @@
+// The example start program: it does the host's part for the chart and no more. It shows the
+// chart that Program.CreateRootElement makes, hands it the files named on the command line through
+// the host's connector stand-in, and writes each talkback the chart sends to the console.
+//
+//   ChartHost [--log DIR] CONFIG.xml [DATA.xml ...]    configuration, then data, as XML messages
+//   ChartHost [--log DIR] COMPOSITE-or-PLAYBACK-FILE     loaded through the chart's LoaderHelper
+//
+// Files dropped on the text box at the bottom are loaded through the LoaderHelper too.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using Bloomberg.SmartClient.ClientServices.ApplicationAggregateProperties;
+using BloombergLP.BDE;
+using NodeLinkChart;
+
+namespace ChartHost
+{
+    public static class ChartHostProgram
+    {
+        private static readonly Version ConfigVersion = new Version(2010, 12, 0, 0);
+        private static readonly Version DataVersion = new Version(2010, 11, 0, 0);
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            List<string> files = new List<string>(args);
+            string logDirectory = null;
+            int log = files.IndexOf("--log");
+            if (log >= 0 && log + 1 < files.Count)
+            {
+                logDirectory = files[log + 1];
+                files.RemoveRange(log, 2);
+            }
+
+            UIElement root = NodeLinkChart.Program.CreateRootElement(args);
+            Chart chart = (Chart)((ContentControl)root).Content;
+            SCAggregateConnector.Sent += writeTalkback;
+
+            TextBox output = new TextBox { Height = 100, AcceptsReturn = true, AllowDrop = true, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            output.PreviewDragOver += (sender, e) => { e.Effects = DragDropEffects.Copy; e.Handled = true; };
+            output.PreviewDrop += (sender, e) => { chart.LoaderHelper.HandleDrop(e, output); e.Handled = true; };
+            DockPanel panel = new DockPanel();
+            DockPanel.SetDock(output, Dock.Bottom);
+            panel.Children.Add(output);
+            panel.Children.Add(root);
+
+            Window window = new Window { Title = "Node link chart", Width = 1000, Height = 750, Content = panel };
+            window.Loaded += delegate
+            {
+                if (logDirectory != null && chart.setLoggingDirectory(logDirectory, true, true))
+                    chart.startLogging();
+                if (files.Count == 1 && isLoaderFile(files[0]))
+                {
+                    chart.LoaderHelper.loadFile(files[0], output);
+                    return;
+                }
+                for (int i = 0; i < files.Count; i++)
+                {
+                    SCAggregateConnector.Deliver(i == 0 ? "bworld" : "data", i == 0 ? ConfigVersion : DataVersion,
+                                                 MessageEncoding.Xml, File.ReadAllBytes(files[i]));
+                }
+            };
+            window.Closed += delegate
+            {
+                if (chart.LogXML)
+                    chart.stopLogging();
+            };
+            new Application().Run(window);
+        }
+
+        private static bool isLoaderFile(string file)
+        {
+            string text = File.ReadAllText(file);
+            return text.StartsWith("composite") || text.StartsWith("playback");
+        }
+
+        /// <summary>
+        /// Talkback arrives as BER; it is shown as XML, read with the chart's own schema for it.
+        /// </summary>
+        private static void writeTalkback(string schemaName, Version version, MessageEncoding encoding, byte[] data)
+        {
+            string resource = string.Format("NodeLinkChart.xsds.{0}.{1}_{2}_{3}_{4}.xsd", schemaName, version.Major, version.Minor, version.Build, version.Revision);
+            using (StreamReader schema = new StreamReader(typeof(Chart).Assembly.GetManifestResourceStream(resource)))
+            {
+                bcemAggregate talkback = new bcemAggregate(new bdemSchema(schema.ReadToEnd()), schemaName);
+                talkback.BerDecode(data);
+                Console.WriteLine("Talkback {0} {1}: {2}", schemaName, version, talkback.XmlEncode());
+            }
+        }
+    }
+}
