@@ -20,7 +20,7 @@ namespace CommonWPF
 
         Object IValueConverter.ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return value is Visibility && (Visibility)value == Visibility.Visible;
+            throw new NotSupportedException();
         }
 
         #endregion

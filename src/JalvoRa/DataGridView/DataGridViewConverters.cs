@@ -31,7 +31,7 @@ namespace JalvoRa.DataGridView
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is Visibility && (Visibility)value != Visibility.Visible;
+            throw new NotSupportedException();
         }
     }
 

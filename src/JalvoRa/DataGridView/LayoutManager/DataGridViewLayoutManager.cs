@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
@@ -31,7 +30,7 @@ namespace JalvoRa.DataGridView.LayoutManager
             }
 
             ScrollViewer scrollViewer = CommonWPF.WPFUtils.GetVisualChild<ScrollViewer>(_grid);
-            double remaining = scrollViewer != null ? scrollViewer.ViewportWidth : _grid.ActualWidth;
+            double remaining = scrollViewer != null && scrollViewer.ViewportWidth > 0 ? scrollViewer.ViewportWidth : _grid.ActualWidth;
             int shared = 0;
             foreach (GridViewColumn column in view.Columns)
             {
