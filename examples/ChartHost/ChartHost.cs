@@ -36,7 +36,7 @@ namespace ChartHost
 
             UIElement root = NodeLinkChart.Program.CreateRootElement(args);
             Chart chart = (Chart)((ContentControl)root).Content;
-            SCAggregateConnector.Sent += writeTalkback;
+            SCAggregateConnector.Sent += (schemaName, version, encoding, data) => writeTalkback(chart, schemaName, version, data);
 
             TextBox output = new TextBox { Height = 100, AcceptsReturn = true, AllowDrop = true, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
             output.PreviewDragOver += (sender, e) => { e.Effects = DragDropEffects.Copy; e.Handled = true; };
@@ -79,15 +79,11 @@ namespace ChartHost
         /// <summary>
         /// Talkback arrives as BER; it is shown as XML, read with the chart's own schema for it.
         /// </summary>
-        private static void writeTalkback(string schemaName, Version version, MessageEncoding encoding, byte[] data)
+        private static void writeTalkback(Chart chart, string schemaName, Version version, byte[] data)
         {
-            string resource = string.Format("NodeLinkChart.xsds.{0}.{1}_{2}_{3}_{4}.xsd", schemaName, version.Major, version.Minor, version.Build, version.Revision);
-            using (StreamReader schema = new StreamReader(typeof(Chart).Assembly.GetManifestResourceStream(resource)))
-            {
-                bcemAggregate talkback = new bcemAggregate(new bdemSchema(schema.ReadToEnd()), schemaName);
-                talkback.BerDecode(data);
-                Console.WriteLine("Talkback {0} {1}: {2}", schemaName, version, talkback.XmlEncode());
-            }
+            bcemAggregate talkback = new bcemAggregate(chart.getSchema(version, schemaName), schemaName);
+            talkback.BerDecode(data);
+            Console.WriteLine("Talkback {0} {1}: {2}", schemaName, version, talkback.XmlEncode());
         }
     }
 }
