@@ -5,6 +5,10 @@
 //   ChartHost [--log DIR] CONFIG.xml [DATA.xml ...]    configuration, then data, as XML messages
 //   ChartHost [--log DIR] COMPOSITE-or-PLAYBACK-FILE     loaded through the chart's LoaderHelper
 //
+// --print SCHEME FILE.png does the host's part of printing once the files are loaded: it calls the
+// chart's SetPrintInfo with SCHEME (a PrintColorScheme name) at 96 DPI, then GetBitmap with the
+// chart's size, and saves the bitmap as PNG.
+//
 // Files dropped on the text box at the bottom are loaded through the LoaderHelper too.
 using System;
 using System.Collections.Generic;
@@ -12,6 +16,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Bloomberg.SmartClient.ClientServices.ApplicationAggregateProperties;
+using Bloomberg.SmartClient.WpfHost;
 using BloombergLP.BDE;
 using NodeLinkChart;
 
@@ -33,13 +38,20 @@ namespace ChartHost
                 logDirectory = files[log + 1];
                 files.RemoveRange(log, 2);
             }
+            string[] print = null;
+            int printAt = files.IndexOf("--print");
+            if (printAt >= 0 && printAt + 2 < files.Count)
+            {
+                print = new string[] { files[printAt + 1], files[printAt + 2] };
+                files.RemoveRange(printAt, 3);
+            }
 
             UIElement root = NodeLinkChart.Program.CreateRootElement(args);
             Chart chart = (Chart)((ContentControl)root).Content;
             SCAggregateConnector.Sent += (schemaName, version, encoding, data) => writeTalkback(chart, schemaName, version, data);
 
             TextBox output = new TextBox { Height = 100, AcceptsReturn = true, AllowDrop = true, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
-            output.PreviewDragOver += (sender, e) => { e.Effects = DragDropEffects.Copy; e.Handled = true; };
+            output.PreviewDragOver += (sender, e) => { e.Effects = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None; e.Handled = true; };
             output.PreviewDrop += (sender, e) => { chart.LoaderHelper.HandleDrop(e, output); e.Handled = true; };
             DockPanel panel = new DockPanel();
             DockPanel.SetDock(output, Dock.Bottom);
@@ -54,12 +66,20 @@ namespace ChartHost
                 if (files.Count == 1 && isLoaderFile(files[0]))
                 {
                     chart.LoaderHelper.loadFile(files[0], output);
-                    return;
                 }
-                for (int i = 0; i < files.Count; i++)
+                else
                 {
-                    SCAggregateConnector.Deliver(i == 0 ? "bworld" : "data", i == 0 ? ConfigVersion : DataVersion,
-                                                 MessageEncoding.Xml, File.ReadAllBytes(files[i]));
+                    for (int i = 0; i < files.Count; i++)
+                    {
+                        SCAggregateConnector.Deliver(i == 0 ? "bworld" : "data", i == 0 ? ConfigVersion : DataVersion,
+                                                     MessageEncoding.Xml, File.ReadAllBytes(files[i]));
+                    }
+                }
+                if (print != null)
+                {
+                    chart.SetPrintInfo(96, 96, (PrintColorScheme)Enum.Parse(typeof(PrintColorScheme), print[0]));
+                    chart.GetBitmap(new System.Drawing.Size((int)chart.ActualWidth, (int)chart.ActualHeight))
+                         .Save(print[1], System.Drawing.Imaging.ImageFormat.Png);
                 }
             };
             window.Closed += delegate

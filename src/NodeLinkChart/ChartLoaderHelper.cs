@@ -110,7 +110,7 @@ namespace NodeLinkChart
             List<String> tablesToDelete = new List<String>();
             List<String> tablesToCreate = new List<String>();
             // Lines are split on '\n' only, so a trailing '\r' can stay on the last word. File
-            // names and table names for delete/create are trimmed for that reason.
+            // names, versions and table names are trimmed for that reason.
             String[] lines = txt.Split('\n');
             int cnt = 0;
             foreach (String line in lines)
@@ -174,12 +174,12 @@ namespace NodeLinkChart
                     else if (pieces[0] == "csv" && pieces.Length >= 3)
                     {
                         csvfiles.Add(pieces[1]);
-                        tables.Add(pieces[2]);
+                        tables.Add(pieces[2].Trim());
                     }
                     else if (pieces[0] == "csvadd" && pieces.Length >= 3)
                     {
                         csvaddfiles.Add(pieces[1]);
-                        tablesadd.Add(pieces[2]);
+                        tablesadd.Add(pieces[2].Trim());
                     }
                     else if (pieces[0] == "deletetable" && pieces.Length >= 2)
                     {
