@@ -437,7 +437,7 @@ namespace NodeLinkChart.Model
 			legendConfig.getConfigurationValue<String>("legendtitle", out legnedTitle);
 			
 			bool showLegend = true;
-			legendConfig.getConfigurationValue<bool>("showlegend", out showLegend);
+			legendConfig.getConfigurationValue<bool>("showlegend", out showLegend, true);
 
             // color ramp must be a ColoRampModel<double>
             ITypedColorRampModel<double> colorRampModelD = cr as ITypedColorRampModel<double>;
@@ -458,16 +458,15 @@ namespace NodeLinkChart.Model
             if(layoutConfig.getUpdates().Contains("pearlchartlayout")){
                 LayoutType = LayoutTypes.PearlChartLayout;
                 layoutConfig.getConfigurationValue<BaseChartLayoutConfig>("pearlchartlayout", out chartLayoutConfig);
-                // "default" applies only if the config lookup does not overwrite it with its own
-                // out value.
+                // A layout without a layoutname attribute is named "default".
                 layoutName = "default";
-                chartLayoutConfig.getConfigurationValue<String>("layoutname", out layoutName);
+                chartLayoutConfig.getConfigurationValue<String>("layoutname", out layoutName, "default");
             }
 			else if(layoutConfig.getUpdates().Contains("clusterchartlayout")){
                 LayoutType = LayoutTypes.ClusterChart;
                 layoutConfig.getConfigurationValue<BaseChartLayoutConfig>("clusterchartlayout", out chartLayoutConfig);
                 layoutName = "default";
-                chartLayoutConfig.getConfigurationValue<String>("layoutname", out layoutName);
+                chartLayoutConfig.getConfigurationValue<String>("layoutname", out layoutName, "default");
             }
             
             if (layoutName != null) 
