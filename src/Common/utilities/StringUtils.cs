@@ -497,9 +497,9 @@ namespace Common.utilities
 
 			int nextDash = columnStr.IndexOf("~", pos + 1);
 			if (nextDash == -1)
-				nextDash = columnStr.Length - 1;
+				nextDash = columnStr.Length;
 
-			length = nextDash - pos - 1;
+			length = nextDash - pos - 2;
 			string test = columnStr.Substring(pos + 2, length);
 			length += 2;
 			if (!int.TryParse(test, out ddkk))
