@@ -436,7 +436,7 @@ namespace NodeLinkChart.Model
 			String legnedTitle = "";
 			legendConfig.getConfigurationValue<String>("legendtitle", out legnedTitle);
 			
-			bool showLegend = true;
+			bool showLegend;
 			legendConfig.getConfigurationValue<bool>("showlegend", out showLegend, true);
 
             // color ramp must be a ColoRampModel<double>
@@ -459,13 +459,11 @@ namespace NodeLinkChart.Model
                 LayoutType = LayoutTypes.PearlChartLayout;
                 layoutConfig.getConfigurationValue<BaseChartLayoutConfig>("pearlchartlayout", out chartLayoutConfig);
                 // A layout without a layoutname attribute is named "default".
-                layoutName = "default";
                 chartLayoutConfig.getConfigurationValue<String>("layoutname", out layoutName, "default");
             }
 			else if(layoutConfig.getUpdates().Contains("clusterchartlayout")){
                 LayoutType = LayoutTypes.ClusterChart;
                 layoutConfig.getConfigurationValue<BaseChartLayoutConfig>("clusterchartlayout", out chartLayoutConfig);
-                layoutName = "default";
                 chartLayoutConfig.getConfigurationValue<String>("layoutname", out layoutName, "default");
             }
             
