@@ -71,7 +71,9 @@ namespace Common.configuration
                 else return false;
             }
 
-            return prev.getConfigurationValue(properties[i], out obj);
+            T val;
+            if (!prev.getConfigurationValue(properties[i], out val)) return false;
+            obj = val; return true;
         }
 
         public void setConfigurationValue<T>(string propertyName, T obj)
