@@ -8,6 +8,7 @@ using System.Xml;
 using Common.models;
 using System.Windows.Media;
 using Common.utilities;
+using System.Globalization;
 
 namespace Common.configuration
 {
@@ -408,10 +409,10 @@ namespace Common.configuration
                         switch (xmlDoc.Name)
                         {
                             case ColorRamps.location:
-                                // Double.Parse uses the current culture, so a decimal such as 0.5
-                                // may fail or be read differently under a comma-decimal locale. A
+                                // Double.Parse uses the invariant culture, so a decimal is read
+                                // with a period separator whatever the locale. A
                                 // malformed number throws and stops the whole parse.
-                                split.location = Double.Parse(xmlDoc.Value);
+                                split.location = Double.Parse(xmlDoc.Value, CultureInfo.InvariantCulture);
                                 break;
                             case ColorRamps.colorOn:
                                 split.colorOn = ConfigUtilities.parseColor(xmlDoc.Value);
@@ -430,6 +431,11 @@ namespace Common.configuration
                     xmlDoc.MoveToElement();
                 }
 
+            if (xmlDoc.IsEmptyElement)
+            {
+                return;
+            }
+
             String elemName = null;
             // Values can also be given as child elements; a child value read later overrides the
             // attribute with the same name.
@@ -444,7 +450,7 @@ namespace Common.configuration
                         switch (elemName)
                         {
                             case ColorRamps.location:
-                                split.location = Double.Parse(xmlDoc.Value);
+                                split.location = Double.Parse(xmlDoc.Value, CultureInfo.InvariantCulture);
                                 break;
                             case ColorRamps.colorOn:
                                 split.colorOn = ConfigUtilities.parseColor(xmlDoc.Value);
@@ -507,6 +513,11 @@ namespace Common.configuration
                     }
                 } while (xmlDoc.MoveToNextAttribute());
                 xmlDoc.MoveToElement();
+            }
+
+            if (xmlDoc.IsEmptyElement)
+            {
+                return;
             }
 
             String elemName = null;
