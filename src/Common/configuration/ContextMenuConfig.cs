@@ -155,6 +155,11 @@ namespace Common.configuration
                 xmlDoc.MoveToElement();
             }
 
+            if (xmlDoc.IsEmptyElement)
+            {
+                return;
+            }
+
             // Name of the last non-item child element, used to route the text that follows.
             string currentElement = null;
             while (xmlDoc.Read())
@@ -230,6 +235,11 @@ namespace Common.configuration
                 }
                 while (xmlDoc.MoveToNextAttribute());
                 xmlDoc.MoveToElement();
+            }
+
+            if (xmlDoc.IsEmptyElement)
+            {
+                return;
             }
 
             string currentElement = null;
