@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Windows;
 
@@ -196,9 +197,9 @@ namespace Common.configuration
 
                 case LinkStringsConfigProperties.linkBlinkDurationOn:
                 case LinkStringsConfigProperties.linkBlinkDurationOff:
-                    // Double.Parse follows the current culture's number format and throws
+                    // Double.Parse uses the invariant number format and throws
                     // FormatException on text that is not a number.
-                    obj.setConfigurationValue(name, Double.Parse(val));
+                    obj.setConfigurationValue(name, Double.Parse(val, CultureInfo.InvariantCulture));
                     return true;
 
 				case LinkStringsConfigProperties.linkHorizontalAlignment:
