@@ -31,8 +31,8 @@ namespace Common.configuration
 
 		public override string ToString()
 		{
-			// Throws if either name or typeName is null.
-			StringBuilder sb = new StringBuilder(name.Length + typeName.Length + 3);
+			// A null name or typeName is written as empty text.
+			StringBuilder sb = new StringBuilder();
 			sb.Append(name).Append(" (").Append(typeName).Append(")");
 			return sb.ToString();
 		}
@@ -172,8 +172,7 @@ namespace Common.configuration
 					case XmlNodeType.Element:
 						if (xmlDoc.Name == Tables.columns)
 						{
-							// parseColumns returns on the first end element it reads, which should
-							// be the closing columns tag.
+							// parseColumns returns when it reads the closing columns tag.
 							parseColumns(xmlDoc, tab);
 						}
 						else
@@ -244,7 +243,9 @@ namespace Common.configuration
 						}
 					break;
 					case XmlNodeType.EndElement:
-						return;
+						if (xmlDoc.Name.Equals(Tables.columns))
+							return;
+					break;
 				}
 			}
 		}
