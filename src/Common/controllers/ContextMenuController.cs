@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
+using System.Windows.Threading;
 using Common.configuration;
 using Common.models;
 
@@ -62,7 +63,9 @@ namespace Common.controllers
         /// </summary>
         ~ContextMenuController()
         {
-            _contextMenu.Closed -= new RoutedEventHandler(_contextMenu_Closed);
+            ContextMenu menu = _contextMenu;
+            RoutedEventHandler handler = new RoutedEventHandler(_contextMenu_Closed);
+            menu.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => menu.Closed -= handler));
         }
 
         /// <summary>
