@@ -66,6 +66,7 @@ namespace Common.data {
             byte[] floatData = new byte[4];
 
             string primaryKey = "";
+            bool skipRow = false;
             int currentDataIndex = 0;
 
             DataRow dr = dt.NewRow();
@@ -97,11 +98,10 @@ namespace Common.data {
 
                                 // if we have multiple rows with the same primary key, or the primary key is null, don't add the duplicate record
                                 if (primaryKey.Length == 0 || dt.Rows.Find(primaryKey) != null) {
-                                    // Returning true skips this row but keeps the outer loop
-                                    // reading. The stream is left part way through the row, so the
-                                    // remaining fields of the skipped row are read as the next
-                                    // row.
-                                    return true;
+                                    // The remaining fields of this row are still read so the
+                                    // stream stays at a row boundary; the row is then skipped and
+                                    // the outer loop keeps reading.
+                                    skipRow = true;
                                 }
                             }
                         }
@@ -133,6 +133,10 @@ namespace Common.data {
                 }
 
                 ++currentDataIndex;
+            }
+
+            if (skipRow) {
+                return true;
             }
 
             try {
