@@ -32,7 +32,7 @@ namespace CommonWPF
             if (!(value is bool))
                 throw new ArgumentOutOfRangeException("value", "NotConverter can only convert from Boolean");
 
-            if (targetType == typeof(System.Boolean)) return (bool)value;
+            if (targetType == typeof(System.Boolean)) return !(bool)value;
             throw new ArgumentOutOfRangeException("targetType", "NotConverter can only convert to Boolean");
         }
 
