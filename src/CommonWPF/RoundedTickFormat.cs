@@ -81,10 +81,9 @@ namespace CommonWPF
                 _roundBounds((int)m_tickBase * base_power, calcBinSize);
                 return;
             }
-            // Searching down from the second-largest mantissa means index 0 is never chosen
-            // directly. A hit at index i rounds to the mantissa at i-1, so with {1,2,5,10} a bin
-            // of 7.3 becomes 5.
-            for (int i = supportedMantissas.Count() - 2; i > 0; i--)
+            // Searching down from the second-largest mantissa, a hit at index i rounds down to
+            // the mantissa at i, so with {1,2,5} a bin of 3.7 becomes 2.
+            for (int i = supportedMantissas.Count() - 2; i >= 0; i--)
             {
                 int mantissa = supportedMantissas[i];
                 // The tolerance treats a bin that equals a mantissa step within floating-point
@@ -93,7 +92,7 @@ namespace CommonWPF
                     System.Math.Abs(m_binSize - mantissa * base_power) < 1e-13)
                 {
                     m_radix = power;
-                    int next_mantissa = supportedMantissas[i - 1];
+                    int next_mantissa = supportedMantissas[i];
                     m_mantissa = next_mantissa;
                     _roundBounds(next_mantissa * base_power, calcBinSize);
                     return;
@@ -150,11 +149,12 @@ namespace CommonWPF
         public void SetMinMaxLength(double min, double max, double axisLength,
                                       bool updateBinSize, bool notify)
         {
-            // On a degenerate axis SetMinMax runs first, but execution still continues into the
-            // length-based computation below.
+            // On a degenerate axis SetMinMax is used instead of the length-based computation
+            // below.
             if (axisLength <= 1)
             {
                 SetMinMax(min, max);
+                return;
             }
 
             double oldBinSize = m_binSize;
