@@ -47,7 +47,7 @@ namespace CommonWPF
                 {
                     neg_val = range;
                     scale = 1.0;
-                    neg_value_skew = 1.0;
+                    neg_value_skew = 0;
                     pos_value_skew = 0;
 
                     location = (val - minRange) / (maxRange - minRange);
@@ -79,7 +79,7 @@ namespace CommonWPF
                     }
                     else
                     {
-                        neg_value_skew = -1.0;
+                        neg_value_skew = 1.0;
                         pos_value_skew = Math.Pow((pos_val / neg_val), (1.0 / 3.0));
                         scale = 1.0 + pos_value_skew;
                     }
@@ -142,7 +142,7 @@ namespace CommonWPF
             if (maxRange <= 0)
             {
                 scale = 1.0;
-                pos_value_skew = 1.0;
+                pos_value_skew = 0.0;
                 distance = -pos_value_skew + (scaledValue * scale);
                 value = minRange + (Math.Pow(distance, 3) * (maxRange - minRange));
             }
@@ -167,7 +167,7 @@ namespace CommonWPF
                 }
                 else
                 {
-                    pos_value_skew = -1.0;
+                    pos_value_skew = 1.0;
                     neg_value_skew = Math.Pow(pos_val / neg_val, (1.0 / 3.0));
                     scale = 1.0 + neg_value_skew;
                 }
