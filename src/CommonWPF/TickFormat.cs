@@ -330,7 +330,7 @@ namespace CommonWPF
                 m_binOffsets.Clear();
                 for (int i = 0; i < this.m_numBins; i++)
                 {
-                    m_binOffsets.Add((double)i * m_binSize);
+                    m_binOffsets.Add((double)i / this.m_numBins);
                 }
             }
             double x = m_binOffsets[bin];
