@@ -195,6 +195,7 @@ namespace JalvoRa.DataGridView
                 if(dgv._svOffsetMediator == null)
                 {
                     dgv._svOffsetMediator = new ScrollViewerOffsetMediator();
+                    dgv.ApplyAnimatedScrollSettings();
                 }
 
                 // Before the template is applied no ScrollViewer exists; OnLoad repeats this
@@ -219,8 +220,8 @@ namespace JalvoRa.DataGridView
             set { SetValue(AnimatedScrollProperty, value); }
         }
         /// <summary>
-        /// Only forwards the value when a mediator already exists; a time set earlier is not passed
-        /// on when the mediator is created later.
+        /// Only forwards the value when a mediator already exists; a time set earlier is applied
+        /// when the mediator is created.
         /// </summary>
         public static void OnAnimatedScrollTimeChange(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
@@ -373,6 +374,7 @@ namespace JalvoRa.DataGridView
                 if (_svOffsetMediator == null)
                 {
                     _svOffsetMediator = new ScrollViewerOffsetMediator();
+                    ApplyAnimatedScrollSettings();
                 }
 
                 // A multi-sided scroll viewer is preferred when the template has one; otherwise
@@ -398,6 +400,17 @@ namespace JalvoRa.DataGridView
             // viewport.
             bind.ConverterParameter = _vsp;
             this.SetBinding(IsPagableProperty, bind);
+        }
+        private void ApplyAnimatedScrollSettings()
+        {
+            if (DependencyPropertyHelper.GetValueSource(this, AnimatedScrollTimeProperty).BaseValueSource != BaseValueSource.Default)
+            {
+                _svOffsetMediator.ScrollingTime = AnimatedScrollTime;
+            }
+            if (AnimatedScrollSpline != null)
+            {
+                _svOffsetMediator.ScrollingSpline = AnimatedScrollSpline;
+            }
         }
         private void ScrollOwner_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
