@@ -72,6 +72,9 @@ namespace JalvoRa
                 VerticalScrollOffset = scrollViewer.VerticalOffset;
             } // end if
             
+            // Keep the horizontal target at the viewer's current position so the wheel only moves vertically.
+            SetCurrentValue(HorizontalOffsetTargetProperty, scrollViewer.HorizontalOffset);
+
             // Use dampened Target to update apparent Target
             if (customTarget < 0)
             {
