@@ -693,7 +693,7 @@ namespace NodeLinkChart
             }
             if (_compositeFile == null)
             {
-                LogXML = setLoggingDirectory(null,false,false);
+                LogXML = setLoggingDirectory(_logDirectory != null ? _logDirectory.FullName : null,false,false);
             }
             if (LogXML)
             {
