@@ -93,9 +93,11 @@ namespace NodeLinkChart {
                 String xmldata = ConvertMessage(schemaName, data);
                 if (xmldata != null) {
                 BloombergLP.BDE.bdemSchema schema = _chart.getSchema(version, schemaName);
+                if (schema != null) {
                 BloombergLP.BDE.bcemAggregate update = new BloombergLP.BDE.bcemAggregate(schema, schemaName);
                     update.XmlDecode(xmldata);
                 berData = update.BerEncode();
+                }
                 }
             } else if (encoding == MessageEncoding.Ber64) {
                 berData = System.Convert.FromBase64String(new string(System.Text.Encoding.UTF8.GetChars(data)));
