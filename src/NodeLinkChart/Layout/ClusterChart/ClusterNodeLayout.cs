@@ -52,14 +52,13 @@ namespace NodeLinkChart.Layout.ClusterChart
             // Clamped so a title taller than the arrange size yields a zero-height area instead of
             // a negative one.
             heightToUse = Math.Max(0, heightToUse);
-            double innerRadius = titleLabel.DesiredSize.Height/2;
             // [3019506] Use decorator rather then labelControl to layout title
             var center = new Point(arrangeSize.Width/2, heightToUse/2 + titleLabel.DesiredSize.Height);
 
             CenterPoint = center;
 
             var arrangeRect = new Rect(
-                innerRadius,
+                center.X - heightToUse/2,
                 titleLabel.DesiredSize.Height,
                 heightToUse,
                 heightToUse);
@@ -396,7 +395,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                                     {
                                         var intersect2 = _leaves[test0].placement;
                                         intersect2.Inflate(halfErrorGap * 2, halfErrorGap * 2);
-                                        rho = slideNode(rho, radius, nodeWidth, nodeHeight, intersect2, clockwise, out rect2, halfErrorGap);
+                                        weirdPlacement = slideNode(weirdPlacement, radius, nodeWidth, nodeHeight, intersect2, clockwise, out rect2, halfErrorGap);
                                         break;
                                     }
                                 }
@@ -404,7 +403,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                                 {
                                     var intersect3 = gapRect;
                                     intersect3.Inflate(halfErrorGap * 2, halfErrorGap * 2);
-                                    rho = slideNode(rho, radius, nodeWidth, nodeHeight, intersect3, clockwise, out rect2, halfErrorGap);
+                                    weirdPlacement = slideNode(weirdPlacement, radius, nodeWidth, nodeHeight, intersect3, clockwise, out rect2, halfErrorGap);
                                 }
                             }
                             if (clockwiseDistance(newRho, weirdPlacement) < clockwiseDistance(newRho, rho))
