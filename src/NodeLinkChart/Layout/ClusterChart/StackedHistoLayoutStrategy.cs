@@ -89,6 +89,10 @@ namespace NodeLinkChart.Layout.ClusterChart
                 foreach (LeafInfo li in ci.sortedLeafs) {
                     li.Node = null;
                 }
+                if (ci.NegativeOppositeBox != null)
+                    ci.NegativeOppositeBox.Visibility = Visibility.Collapsed;
+                if (ci.PositiveOppositeBox != null)
+                    ci.PositiveOppositeBox.Visibility = Visibility.Collapsed;
                 ci.NegativeOppositeBox = null;
                 ci.PositiveOppositeBox = null;
             }
