@@ -562,6 +562,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             ((ClockGroup)sender).Completed -= new EventHandler(s_Completed);
             ((ClockGroup)sender).Controller.Stop();
 
+            HiddenNodes.Clear();
             placeClusters(false);
             placeIntermediates();
             placeLinks(_animatingVisuals);
@@ -832,11 +833,10 @@ namespace NodeLinkChart.Layout.ClusterChart
                                 zone.Collapsed = true;
                                 zone.Hidden = true;
 
-                                // These decrements run before the counts are set from zones.Count
+                                // This decrement runs before visibleCount is set from zones.Count
                                 // at the end, so a zone hidden under a collapsed parent ends up
                                 // without an edge slot.
                                 _sides[zone.side].visibleCount--;
-                                _sides[zone.side].fullZoneCount--;
                             }
                         }
                         _nodeInfo[child.getKey()] = zone;
@@ -1045,7 +1045,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                         currMax = Math.Max(currMax, lengthOf(clusterVis.getNodeSize()));
 
                         if (inter.children.Count > 0)
-                            currMax = determineMaxIntermediateSize(side, lengthOf, currMax, false);
+                            currMax = maxNestedIntermediateSize(inter.children, lengthOf, currMax);
                     }
                 }
             }
@@ -1063,6 +1063,19 @@ namespace NodeLinkChart.Layout.ClusterChart
             if (root && currMax > 0)
                 currMax += 2.0 * _interzoneGap;
 
+            return currMax;
+        }
+
+        private double maxNestedIntermediateSize(List<TIntermediateInfo> children, Lengther lengthOf, double currMax)
+        {
+            foreach (TIntermediateInfo inter in children)
+            {
+                if (inter.node is ClusterIntermediateNodeVisual)
+                {
+                    currMax = Math.Max(currMax, lengthOf(inter.node.getNodeSize()));
+                    currMax = maxNestedIntermediateSize(inter.children, lengthOf, currMax);
+                }
+            }
             return currMax;
         }
 
@@ -2075,21 +2088,27 @@ namespace NodeLinkChart.Layout.ClusterChart
             foreach (KeyValuePair<OutCodes, TSideInfo> kv in _sides)
             {
                 foreach (TIntermediateInfo z in kv.Value.children)
-                {
-                    if (z.Hidden || kv.Value.Hidden)
-                    {
-                        z.node.Hidden = true;
-                        HiddenNodes.Add(z.node);
-                    }
-                    else
-                        z.node.Hidden = false;
-
-                    if (z.node.IsSimple)
-                    {
-                        z.node.setLocation(z.location.X, z.location.Y);
-                    }
-                }
+                    placeIntermediate(z, kv.Value.Hidden);
             }
+        }
+
+        private void placeIntermediate(TIntermediateInfo z, bool sideHidden)
+        {
+            if (z.Hidden || sideHidden)
+            {
+                z.node.Hidden = true;
+                HiddenNodes.Add(z.node);
+            }
+            else
+                z.node.Hidden = false;
+
+            if (z.node.IsSimple)
+            {
+                z.node.setLocation(z.location.X, z.location.Y);
+            }
+
+            foreach (TIntermediateInfo child in z.children)
+                placeIntermediate(child, sideHidden);
         }
 
         /// <summary>
