@@ -177,14 +177,18 @@ namespace NodeLinkChart.Layout.PearlChart {
                         HiddenNodes.Clear();
                         placeLeaves();
                         placeLinks( visuals[3], parentKey, _layoutSize );
-                        OnScrollAnimationDone( this, new ScrollAnimationDoneEventArgs( parentKey ) );
+                        if ( OnScrollAnimationDone != null ) {
+                            OnScrollAnimationDone( this, new ScrollAnimationDoneEventArgs( parentKey ) );
+                        }
                     } );
                 }
                 else {
                     HiddenNodes.Clear();
                     placeLeaves();
                     placeLinks( visuals[3], parentKey, _layoutSize );
-                    OnScrollAnimationDone( this, new ScrollAnimationDoneEventArgs( parentKey ) );
+                    if ( OnScrollAnimationDone != null ) {
+                        OnScrollAnimationDone( this, new ScrollAnimationDoneEventArgs( parentKey ) );
+                    }
                 }
                 return;
             }
@@ -275,7 +279,9 @@ namespace NodeLinkChart.Layout.PearlChart {
                     HiddenNodes.Clear();
                     placeLeaves();
                     placeLinks( visuals[3], parentKey, _layoutSize );
-                    OnScrollAnimationDone( this, new ScrollAnimationDoneEventArgs( parentKey ) );
+                    if ( OnScrollAnimationDone != null ) {
+                        OnScrollAnimationDone( this, new ScrollAnimationDoneEventArgs( parentKey ) );
+                    }
                 }
             }
            
