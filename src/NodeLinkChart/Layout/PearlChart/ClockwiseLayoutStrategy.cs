@@ -375,6 +375,7 @@ namespace NodeLinkChart.Layout.PearlChart
 
                     prevInter = interPos[cParent] as InterPosition;
 
+                    morePos = null;
                     if (this.morePos.TryGetValue(cParent, out imo))
                     {
                         morePos = (LeafPosition)imo;
