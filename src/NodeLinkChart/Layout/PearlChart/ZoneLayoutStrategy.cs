@@ -881,7 +881,7 @@ namespace NodeLinkChart.Layout.PearlChart {
                     // The last child, or a child of an intermediate with no more marker, only has
                     // to fit on its own. Every other child has to leave room for a more marker
                     // after it.
-                    if (positionedCount == interparent.childCount - 1 || more == null) {
+                    if (placementIndex == interparent.childCount - 1 || more == null) {
                         safeSkip = endOf(posi) > destMax;
                     } else {
                         positionNode(more, endOf(posi) + LeafMinSpacing, yValue, code);
@@ -923,9 +923,9 @@ namespace NodeLinkChart.Layout.PearlChart {
                         positionedCount++;
                     }
 
-                    // This reads premore.hidden without a null check. It runs only when fitsParent
+                    // This hides the premore, when there is one. It runs only when fitsParent
                     // is false and nothing has been placed yet.
-                    if (!fitsParent && positionedCount == 0 && !premore.hidden) {
+                    if (!fitsParent && positionedCount == 0 && premore != null && !premore.hidden) {
                         premore.hidden = true;
                     }
                     pageStart = false;
@@ -991,7 +991,7 @@ namespace NodeLinkChart.Layout.PearlChart {
                         premore.leftX += xAdjust;
                         premore.rightX += xAdjust;
                     }
-                    info.used.Offset(xAdjust, yAdjust);
+                    interparent.childBounds.Offset(xAdjust, yAdjust);
                 }
 
                 LayoutHelper.union(ref info.used, interparent.childBounds);
