@@ -109,6 +109,11 @@ namespace NodeLinkChart.Model.ClusterChart
                     result =
                         direction * (l < r ? -1 : (l == r) ? 0 : 1);
                 }
+                else
+                {
+                    result =
+                        direction * string.Compare(Convert.ToString(cdx.SortContent), Convert.ToString(cdy.SortContent));
+                }
 
                 // The first non-zero key decides; if every key ties, the result is 0.
                 if (result != 0)
