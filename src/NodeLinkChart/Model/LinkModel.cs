@@ -67,7 +67,7 @@ namespace NodeLinkChart.Model {
             }
 
             // Order is read only from Int32 columns; any other column type leaves order at 0.
-            if (orderColumn != null && orderColumn.DataType == typeof(Int32)) {
+            if (orderColumn != null && orderColumn.DataType == typeof(Int32) && !row.IsNull(orderColumn)) {
                 this.order = Convert.ToInt32(row[orderColumn]);
             }
 
