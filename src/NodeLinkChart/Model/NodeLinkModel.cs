@@ -51,13 +51,16 @@ namespace NodeLinkChart.Model
             buildLinkModels();
             // False because this is the initial build, so MoreDataCount on the source nodes stays
             // as read from the table.
-            buildGraph(_linkModels, false);
+            if (_nodeModels != null && _linkModels != null)
+            {
+                buildGraph(_linkModels, false);
+            }
         }
 
         private void buildNodeModels()
         {
             // With no table or definition, _nodeModels stays null; addingMoreData then returns
-            // false, and buildGraph or getElement would fail if they were reached.
+            // false, rebuild skips buildGraph, and getElement would fail if it were reached.
             if (_nodeTable == null || _nodeDef == null)
             {
                 return;
@@ -431,9 +434,9 @@ namespace NodeLinkChart.Model
             // Add newly seen nodes to the current list
             try
             {
-                // ToDictionary throws on a key that appears in both sets; in that case the catch
-                // keeps the old _nodeModels and none of the new nodes are added.
-                _nodeModels = _nodeModels.Concat(nodeModels).ToDictionary(e => e.Key, e => e.Value);
+                // New nodes whose id is already present are skipped, so the existing node with that
+                // id is kept and the other new nodes are still added.
+                _nodeModels = _nodeModels.Concat(nodeModels.Where(e => !_nodeModels.ContainsKey(e.Key))).ToDictionary(e => e.Key, e => e.Value);
             }
             catch (Exception ee)
             {
