@@ -518,10 +518,9 @@ namespace NodeLinkChart.Visual
             if (alertsChanged)
             {
                 chooseAlert();
-                // Only raises the active alert if nothing is active yet or this node's priority is
-                // lower. A lower number ranks higher, and a null AlertPriority never wins here.
-                if (AlertColor != null && (ActiveAlertPriority == null || AlertPriority < ActiveAlertPriority))
-                    updateActiveAlertColor(AlertColor, AlertPriority);
+                // Works the active alert out again from this node's own alert and its children, so
+                // it can go down or be cleared as well as go up.
+                updateActiveAlertFromChildren();
             }
 
             if (backgroundValueExists)
@@ -648,7 +647,7 @@ namespace NodeLinkChart.Visual
                 if (ActiveAlertPriority == null || (args.Priority != null && args.Priority < ActiveAlertPriority))
                     updateActiveAlertColor(args.AlertColor, args.Priority);
             }
-            else if (ActiveAlertPriority != null && AlertPriority != null)
+            else if (ActiveAlertColor != null)
             {
                 updateActiveAlertFromChildren();
             }
