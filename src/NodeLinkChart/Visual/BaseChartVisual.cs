@@ -811,6 +811,11 @@ namespace NodeLinkChart.Visual
                 return;
             }
 
+            // A holder still waiting on the tooltip-fade timer is replaced by this one.
+            if (_tick_timer != null && _animationCanvasParent != null && _animationCanvas != null)
+            {
+                _animationCanvasParent.Children.Remove(_animationCanvas);
+            }
             _animationCanvasParent = animationCanvasParent as Panel;
 
             _animationCanvasParent.Children.Add(holder);
