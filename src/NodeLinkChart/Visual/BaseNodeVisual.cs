@@ -187,7 +187,8 @@ namespace NodeLinkChart.Visual
 
         /// <summary>
         /// Resting border brush, restored by resetBorder and by updateColors when no colour manager
-        /// is given; it stays null until BorderColor changes or a dynamic colour is computed.
+        /// is given; it starts as the created border's brush and is replaced when BorderColor changes
+        /// or a dynamic colour is computed.
         /// </summary>
         private Brush borderBrush;
 
@@ -215,6 +216,10 @@ namespace NodeLinkChart.Visual
 			{
 				_border.MouseEnter+=border_mouseEnter;
 				_border.MouseLeave+=border_mouseLeave;
+				if(borderBrush==null)
+				{
+					borderBrush = _border.BorderBrush;
+				}
 			}
 			// Default highlight; applyProperties may replace it from "clickablehighlightcolor".
 			this.ClickableHighlightColor = Brushes.PaleGoldenrod;
