@@ -461,6 +461,7 @@ namespace NodeLinkChart.Visual
         {
             // Guards the modulo below, which would divide by zero on an empty area.
             if (num <= 0) return;
+            if (cur >= num) cur = 0;
             prev = cur;
             // Wraps the index around. For example, with num = 3 the current item runs 0, 1, 2, 0
             // and so on.
@@ -594,7 +595,7 @@ namespace NodeLinkChart.Visual
             {
                 configureAreaFromTable(model, bottomTable, bottomItem, BottomTextColor, _bottomTextLabels, new Thickness(0), BottomTextLayout);
             }
-            else if (model.getPropertyValue<string>("bottomtextcolor", out text))
+            else if (model.getPropertyValue<string>("bottomtext", out text))
             {
                 configureAreaFromText(model, text, BottomTextColor, _bottomTextLabels, new Thickness(0));
             }
@@ -741,9 +742,15 @@ namespace NodeLinkChart.Visual
             }
             else if (layout == CenterNodeLayout.List)
             {
-                // All three areas share one divider border. If more than one area uses Table, each
-                // call takes the border over again, and the area populated last keeps it.
-                _dividerLine.BorderThickness = ShowDividerLine ? new Thickness(0, 1, 0, 0) : new Thickness(0);
+                // The first area using Table takes the shared divider border; any further Table
+                // area gets its own border with the same brush.
+                Border divider = _dividerLine;
+                if (divider.Parent != null)
+                {
+                    divider = new Border();
+                    divider.BorderBrush = _dividerLine.BorderBrush;
+                }
+                divider.BorderThickness = ShowDividerLine ? new Thickness(0, 1, 0, 0) : new Thickness(0);
                 StackPanel sp = new StackPanel();
                 int num = 0;
                 bool hasExpander = false;
@@ -775,19 +782,19 @@ namespace NodeLinkChart.Visual
                     exp.MouseUp += new MouseButtonEventHandler(CenterNodeVisual_MouseUp);
                     holder.Children.Add(exp);
                     holder.Children.Add(sp);
-                    _dividerLine.Child = holder;
-                    grid.Children.Add(_dividerLine);
-                    Grid.SetRow(_dividerLine, rowStart);
-                    Grid.SetColumn(_dividerLine, colStart);
-                    Grid.SetColumnSpan(_dividerLine, colSpan);
+                    divider.Child = holder;
+                    grid.Children.Add(divider);
+                    Grid.SetRow(divider, rowStart);
+                    Grid.SetColumn(divider, colStart);
+                    Grid.SetColumnSpan(divider, colSpan);
                 }
                 else
                 {
-                    _dividerLine.Child = sp;
-                    grid.Children.Add(_dividerLine);
-                    Grid.SetRow(_dividerLine, rowStart);
-                    Grid.SetColumn(_dividerLine, colStart);
-                    Grid.SetColumnSpan(_dividerLine, colSpan);
+                    divider.Child = sp;
+                    grid.Children.Add(divider);
+                    Grid.SetRow(divider, rowStart);
+                    Grid.SetColumn(divider, colStart);
+                    Grid.SetColumnSpan(divider, colSpan);
                 }
             }
         }
@@ -871,10 +878,9 @@ namespace NodeLinkChart.Visual
         {
             textLabels.Clear();
             List<TextFormat> replaceTFS = new List<TextFormat>();
-            List<TextFormat> finalTFS = new List<TextFormat>();
             string text = model.Model.MainModel.ReplaceText(textVal, getElement(), LookupTable, true, replaceTFS);
             ParsingRichTextBlock prtb = createTextBlock(fgColor, thickness);
-            prtb.setText(text, finalTFS, getElement().getKey());
+            prtb.setText(text, replaceTFS, getElement().getKey());
             // Text items size to their content, while table items do not; see
             // configureAreaFromTable.
             prtb.setWidthToContent(true);
