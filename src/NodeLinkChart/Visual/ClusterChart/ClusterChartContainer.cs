@@ -554,7 +554,7 @@ namespace NodeLinkChart.Visual.ClusterChart
             {
                 // Same side, whether the same node or a new one: the existing panel fades out and
                 // is rebuilt in place, so the connector stays hidden until the fade-in completes.
-                this._connector.Hidden = true;
+                if (this._connector != null) { this._connector.Hidden = true; }
                 this.fadeExpandedChart(false);
             }
         }
@@ -914,7 +914,7 @@ namespace NodeLinkChart.Visual.ClusterChart
                     // is set explicitly.
                     panel.Opacity = 1;
 
-                    this._connector.Hidden = false;
+                    if (this._connector != null) { this._connector.Hidden = false; }
                     this.updateConnectorLine();
                 };
 
@@ -956,11 +956,11 @@ namespace NodeLinkChart.Visual.ClusterChart
             {
                 INodeExpandedChart chart = this._expandedNodeChart as INodeExpandedChart;
                 if (chart != null) { chart.doneNodeExpanding(); }
-                this._connector.Hidden = false; 
+                if (this._connector != null) { this._connector.Hidden = false; }
                 this.updateConnectorLine();
             };
 
-            this._connector.Hidden = true;
+            if (this._connector != null) { this._connector.Hidden = true; }
 
             if (this._expandedNodeSide == OutCodes.Right)
             {
@@ -1010,9 +1010,14 @@ namespace NodeLinkChart.Visual.ClusterChart
                     return;
                 }
 
-                // The connector draws the expanded node's first incoming link, so the node must
-                // have at least one in-link.
-                ILinkModel link = ((INodeModel)this._lastExpandedNode.getElement()).getInLinks()[0];
+                // The connector draws the expanded node's first incoming link, so nothing is
+                // drawn when the node has no in-link.
+                var inLinks = ((INodeModel)this._lastExpandedNode.getElement()).getInLinks();
+                if (inLinks == null || !inLinks.Any())
+                {
+                    return;
+                }
+                ILinkModel link = inLinks[0];
                 this._connector = this.createConnector(link, ref this._connectorCanvas);
 
                 BaseVisualModel emptyModel;
