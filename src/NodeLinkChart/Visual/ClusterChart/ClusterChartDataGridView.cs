@@ -39,8 +39,7 @@ namespace NodeLinkChart.Visual.ClusterChart
         public bool ClickableTitle { get; set; }
 
         /// <summary>
-        /// Raised with null event args; a click with no subscriber would throw, since the handler
-        /// invokes it without a null check.
+        /// Raised with null event args; a click with no subscriber raises nothing.
         /// </summary>
         public event EventHandler<EventArgs> TitleClicked;
 
@@ -190,7 +189,11 @@ namespace NodeLinkChart.Visual.ClusterChart
             var block = sender as TextBlock;
             if (block != null)
             {
-                this.TitleClicked(sender, null);
+                var handler = this.TitleClicked;
+                if (handler != null)
+                {
+                    handler(sender, null);
+                }
             }
         }
 
