@@ -54,9 +54,9 @@ namespace NodeLinkChart.Visual.ClusterChart
             if (e.NewValue is ColorRampLegendModel)
             {
                leg.Children.Remove(leg._colorRampLegend);
-               // The generate methods return the control only when they create it, so it is added
-               // at most once. Later calls only replace its Model and return null.
-               ColorRampVisualizationHorz crv = leg.generateColorRampFromBNV(e.NewValue as ColorRampLegendModel);
+               // The generate methods return the control only when they create it; otherwise the
+               // existing control is added back. Later calls only replace its Model and return null.
+               ColorRampVisualizationHorz crv = leg.generateColorRampFromBNV(e.NewValue as ColorRampLegendModel) ?? leg._colorRampLegend;
 
                if (crv != null)
                {
@@ -72,7 +72,7 @@ namespace NodeLinkChart.Visual.ClusterChart
             else if (e.NewValue is CategoricalRampLegendModel)
             {
                leg.Children.Remove(leg._categoricalRampLegend);
-               CategoricalRampVisual crv = leg.generateCetagoricalRampFromBNV(e.NewValue as CategoricalRampLegendModel);
+               CategoricalRampVisual crv = leg.generateCetagoricalRampFromBNV(e.NewValue as CategoricalRampLegendModel) ?? leg._categoricalRampLegend;
 
                if (crv != null)
                {
