@@ -126,6 +126,8 @@ namespace NodeLinkChart.Visual.ClusterChart
             if (changedAspects == null)
             {
                 handleUpdateStructure();
+                _arrangeSize = new Size(Double.PositiveInfinity, Double.PositiveInfinity);
+                InvalidateArrange();
                 handleUpdateAppearance();
                 return;
             }
@@ -151,6 +153,8 @@ namespace NodeLinkChart.Visual.ClusterChart
             if (changed_structure)
             {
                 handleUpdateStructure();
+                _arrangeSize = new Size(Double.PositiveInfinity, Double.PositiveInfinity);
+                InvalidateArrange();
             }
 
             if (changed_appearance)
@@ -251,7 +255,10 @@ namespace NodeLinkChart.Visual.ClusterChart
             double intermediateLeft = 0;
 
             SetTop(_dataGrid,0);
-            SetTop(_intermediateNodeVisual.getVisual(), 10);
+            if (_intermediateNodeVisual != null)
+            {
+                SetTop(_intermediateNodeVisual.getVisual(), 10);
+            }
 
             if (_side == OutCodes.Left)
             {
@@ -276,6 +283,11 @@ namespace NodeLinkChart.Visual.ClusterChart
             }
             SetLeft(_dataGrid, dataGridLeft);
             SetLeft(_legend, dataGridLeft);
+            if (_intermediateNodeVisual == null)
+            {
+                _legend.Width = Math.Max(0, arrangeSize.Width);
+                return;
+            }
             SetLeft(_intermediateNodeVisual.getVisual(), intermediateLeft);
             // The legend spans the arrange width minus the node, clamped at zero so a narrow
             // arrange never yields a negative width.
@@ -800,11 +812,10 @@ namespace NodeLinkChart.Visual.ClusterChart
                         // value itself is not read.
                         expModel.BorderThickness = new Thickness(1);
                     }
+                    // The index advances only for leaves that got a row, so it stays in step with
+                    // the order used when the rows were added.
+                    leafIndex++;
                 }
-                // The index advances for every out-link, including leaves skipped for having no
-                // visual model or table, so it must stay in step with the order used when the rows
-                // were added.
-                leafIndex++;
             }
         }
 
@@ -893,7 +904,7 @@ namespace NodeLinkChart.Visual.ClusterChart
         private void _dataGrid_TitleClicked(object sender, EventArgs e)
         {
            
-            if (_callBack != null)
+            if (_callBack != null && LinkClicked != null)
             {
                 LinkClickedEventArgs args = new LinkClickedEventArgs(_intermediateNode.getKey(), _callBack);
                 LinkClicked(this, args);
