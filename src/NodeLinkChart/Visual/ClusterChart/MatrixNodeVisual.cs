@@ -345,7 +345,8 @@ namespace NodeLinkChart.Visual.ClusterChart
             // Maps true sizes [_minNodeSize, _maxNodeSize] linearly onto [_minNormalizedSize, 1].
             // For example, with sizes 10..50 the slope is 0.8 / 40 = 0.02, so size 10 becomes 0.2
             // and size 50 becomes 1.0.
-            _normalizationSlope = (1 - _minNormalizedSize) / (_maxNodeSize - _minNodeSize);
+            _normalizationSlope = (_maxNodeSize > _minNodeSize) ?
+                (1 - _minNormalizedSize) / (_maxNodeSize - _minNodeSize) : 0.0;
 
             // build options matrix
             buildOptionsMatrix ();
@@ -602,8 +603,8 @@ namespace NodeLinkChart.Visual.ClusterChart
         private void addWatermarks ()
         {
             // trivial evaluation
-            if (_rowZero <= 0 || _rowZero > _numRows ||
-               _columnZero <= 0 || _columnZero > _numColumns)
+            if (_rowZero <= 0 || _rowZero >= _numRows ||
+               _columnZero <= 0 || _columnZero >= _numColumns)
             {
                 return;
             }
