@@ -168,7 +168,7 @@ namespace NodeLinkChart.Visual
                 initialized = false;
                 return;
             }
-            if (!initialized)
+            if (!initialized || changedAspects == null)
             {
                 initializeLayout();
                 initialized = true;
