@@ -327,7 +327,7 @@ namespace NodeLinkChart.Visual {
             }
  
             OptimizationInfo info;
-            if (!_interInfo.TryGetValue(parentKey, out info)) {
+            if (inter == null || !_interInfo.TryGetValue(parentKey, out info)) {
                 return;
             }
             updateMoreNodeTooltip(parentKey, inter, info.childCount, info.visibleStartIndex, info.visibleEndIndex);
