@@ -23,6 +23,7 @@ namespace NodeLinkChart.Visual
         private ITextImageProvider tip;
         private ITextColorProvider tcp;
         private Storyboard _blinkStoryboard = new Storyboard();
+        private List<CallbackHyperLink> _blinkingLinks = new List<CallbackHyperLink>();
         private TextBlock _leftBox = new TextBlock();
         private TextBlock _rightBox = new TextBlock();
         private TextBlock _centerBox = new TextBlock();
@@ -140,6 +141,16 @@ namespace NodeLinkChart.Visual
             _leftBox.Inlines.Clear();
             _rightBox.Inlines.Clear();
             _centerBox.Inlines.Clear();
+            _blinkingLinks.Clear();
+            // Boxes removed by an earlier call are put back, with center kept last.
+            if (!Children.Contains(_leftBox))
+            {
+                Children.Insert(0, _leftBox);
+            }
+            if (!Children.Contains(_rightBox))
+            {
+                Children.Insert(Children.IndexOf(_centerBox), _rightBox);
+            }
             // Clearing Text as well resets the plain text set by the no-format path of an earlier
             // call.
             _centerBox.Text = "";
@@ -180,7 +191,7 @@ namespace NodeLinkChart.Visual
                                 // pointer stays on the link, and it appears with no delay.
                                 ToolTipService.SetShowDuration(ch, 3600000);
                                 ToolTipService.SetInitialShowDelay(ch, 0);
-                                ch.Foreground = _defaultBrush;
+                                ch.Foreground = _defaultBrush.Clone();
                                 ch.CallBack = changeInfo.Callback;
                                 ch.ElementId = elementId;
                                 // No underline by default; mouse enter and leave toggle it.
@@ -217,6 +228,7 @@ namespace NodeLinkChart.Visual
                                     // storyboard, so the blink repeats without a repeat behavior.
                                     blinkStoryboard.Completed += new System.EventHandler(blinkStoryboard_Completed);
 
+                                    _blinkingLinks.Add(ch);
                                     blinkStoryboard.Begin();
                                 }
 
@@ -377,7 +389,7 @@ namespace NodeLinkChart.Visual
         #endregion // Methods
         /// <summary>
         /// Restores full opacity on every link in all boxes, then restarts the storyboard that
-        /// raised the event, keeping the blink cycle going.
+        /// raised the event while its link is still shown, keeping the blink cycle going.
         /// </summary>
         private void blinkStoryboard_Completed(object sender, System.EventArgs e)
         {
@@ -402,7 +414,11 @@ namespace NodeLinkChart.Visual
                     i.Foreground.Opacity = 1.0;
                 }
             }
-            ((Storyboard)((ClockGroup)sender).Timeline).Begin();
+            Storyboard sb = (Storyboard)((ClockGroup)sender).Timeline;
+            if (sb.Children.Count > 0 && _blinkingLinks.Contains(Storyboard.GetTarget(sb.Children[0]) as CallbackHyperLink))
+            {
+                sb.Begin();
+            }
         }
         #region Overrides
         /// <summary>
@@ -417,6 +433,7 @@ namespace NodeLinkChart.Visual
                 // node is removed from the tree so get rid of references
                 linkClicked = null;
                 linkTooltipVisible = null;
+                _blinkingLinks.Clear();
                 foreach (Inline l in _leftBox.Inlines)
                 {
                     if (l is CallbackHyperLink)
