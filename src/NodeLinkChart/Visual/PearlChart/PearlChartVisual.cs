@@ -640,6 +640,11 @@ namespace NodeLinkChart.Visual.PearlChart
 
             int leavesStart = info.indexOffset;
             int leavesEnd = leavesStart + info.leaves.Count - 1;
+            if (info.links.Count > 0)
+            {
+                // The cached range ends at the child index of the last cached link.
+                leavesEnd = Math.Max(leavesEnd, interNode.getOutLinks().FindLastIndex(l => Equals(l, info.links[info.links.Count - 1].getElement())));
+            }
             // If the cached leaves already cover the widened window, nothing is rebuilt and false
             // tells the caller no new visuals were made.
             if (visibilityStart >= leavesStart && visibilityEnd <= leavesEnd)
@@ -655,20 +660,23 @@ namespace NodeLinkChart.Visual.PearlChart
             visibilityEnd = Math.Max(visibilityEnd, leavesEnd);
             for (int i = visibilityStart; i <= visibilityEnd; i++)
             {
-                // Indices inside the cached range map to the cached lists through indexOffset,
-                // e.g. offset 5 and index 7 reads leaves[2].
+                // Indices inside the cached range are looked up in the cached lists by their out
+                // link, since children shown elsewhere have no cached entry.
                 if (leavesStart <= i && i <= leavesEnd)
                 {
                     //reuse the existing leaf
-                    newLeaves.Add(info.leaves[i - info.indexOffset]);
-                    newLinks.Add(info.links[i - info.indexOffset]);
+                    int cached = info.links.FindIndex(l => Equals(l.getElement(), interNode.getOutLinks()[i]));
+                    if (cached >= 0)
+                    {
+                        newLeaves.Add(info.leaves[cached]);
+                        newLinks.Add(info.links[cached]);
+                    }
                 }
                 else
                 {
                     ILinkModel outLink = interNode.getOutLinks()[i];
                     // A target already shown elsewhere in the chart gets no second leaf, so the
-                    // new lists can be shorter than the index range and later positions no longer
-                    // line up with indexOffset.
+                    // new lists can be shorter than the index range.
                     if (visualedNodes == null || !visualedNodes.Contains(outLink.getTargetNode().getKey()))
                     {
                         SimpleNodeVisual leaf = new SimpleNodeVisual(outLink.getTargetNode(), outLink.getSourceNode().getKey(), _nodeRenderProvider);
