@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Media;
 using System.Xml;
 
@@ -47,7 +48,7 @@ namespace NodeLinkChart.configuration
                     }
                 case "moreanimationms":
                     {
-                        obj.setConfigurationValue<double>(name, Double.Parse(value));
+                        obj.setConfigurationValue<double>(name, Double.Parse(value, CultureInfo.InvariantCulture));
                         return true;
                     }
                 case "defaulttooltipbackground":
@@ -202,9 +203,8 @@ namespace NodeLinkChart.configuration
                     }
                 case "maxitemsinlist":
                     {
-                        // int.Parse and double.Parse throw on malformed text. They also follow the
-                        // current culture, so a decimal comma or point is read according to the
-                        // machine's settings.
+                        // int.Parse and double.Parse throw on malformed text. Decimals are read in
+                        // the invariant culture, so a decimal point is expected on every machine.
                         obj.setConfigurationValue<int>(name, int.Parse(val));
                         return true;
                     }
@@ -214,7 +214,7 @@ namespace NodeLinkChart.configuration
                 case "minnormleafsize":
                 case "lefttextratio":
                     {
-                        obj.setConfigurationValue<double>(name, double.Parse(val));
+                        obj.setConfigurationValue<double>(name, double.Parse(val, CultureInfo.InvariantCulture));
                         return true;
                     }
                 case "negativetextcolor":
@@ -278,7 +278,7 @@ namespace NodeLinkChart.configuration
                     }
                 case "linethickness":
                     {
-                        obj.setConfigurationValue<double>(name, double.Parse(val));
+                        obj.setConfigurationValue<double>(name, double.Parse(val, CultureInfo.InvariantCulture));
                         return true;
                     }
                 case "linecolor":

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 
@@ -145,7 +146,7 @@ namespace NodeLinkChart.configuration.ClusterChart
             {
                 case ClusterChartLayoutProperties.MaxLeafSizeFactor:
                     {
-                        obj.setConfigurationValue<double>(name, double.Parse(val));
+                        obj.setConfigurationValue<double>(name, double.Parse(val, CultureInfo.InvariantCulture));
                         return true;
                     }
             }
@@ -356,7 +357,7 @@ namespace NodeLinkChart.configuration.ClusterChart
                     case ClusterChartLayoutProperties.MaxYPosition:
                     case ClusterChartLayoutProperties.MinYPosition:
                         {
-                            obj.setConfigurationValue<double>(name, double.Parse(val));
+                            obj.setConfigurationValue<double>(name, double.Parse(val, CultureInfo.InvariantCulture));
                             return true;
                         }
                     default:
@@ -393,7 +394,7 @@ namespace NodeLinkChart.configuration.ClusterChart
                         }
                     case ClusterChartLayoutProperties.MaxLeafSizeFactor:
                         {
-                            obj.setConfigurationValue<double>(name, double.Parse(val));
+                            obj.setConfigurationValue<double>(name, double.Parse(val, CultureInfo.InvariantCulture));
                             return true;
                         }
                     default:
