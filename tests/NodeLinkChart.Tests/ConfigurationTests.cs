@@ -25,4 +25,18 @@ public class ConfigurationTests
         ContextMenuDefinition menu = (ContextMenuDefinition)configuration.getConfigurationItems()[RootProperties.ContextMenus].getProperties()["nodemenu"];
         Assert.Equal("SHOW", menu.items[0].ClickTalkBack);
     }
+
+    [Fact]
+    public void SelfClosingMenusAndItemsEndWhereTheyClose()
+    {
+        RootConfiguration configuration = new RootConfiguration();
+        configuration.updateConfiguration("<bworld><contexts><context menuid=\"a\"><item talkback=\"OPEN\" label=\"Open\"/>"
+            + "<item talkback=\"DES\" label=\"Description\"/></context><context menuid=\"b\"/>"
+            + "<context menuid=\"c\"><item talkback=\"SHOW\" label=\"Show\"/></context></contexts></bworld>");
+
+        Dictionary<string, object> menus = configuration.getConfigurationItems()[RootProperties.ContextMenus].getProperties();
+        Assert.Equal(new[] { "OPEN", "DES" }, ((ContextMenuDefinition)menus["a"]).items.ConvertAll(item => item.ClickTalkBack));
+        Assert.Empty(((ContextMenuDefinition)menus["b"]).items);
+        Assert.Equal("SHOW", ((ContextMenuDefinition)menus["c"]).items[0].ClickTalkBack);
+    }
 }
