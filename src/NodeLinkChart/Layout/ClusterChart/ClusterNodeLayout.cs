@@ -41,18 +41,18 @@ namespace NodeLinkChart.Layout.ClusterChart
 
         public Point CenterPoint { get; private set; }
 
-        // [3019506] Use decorator rather then labelControl to layout title
+        // Use decorator rather then labelControl to layout title
         internal void layoutNode(IComplexNodeVisual nodeVisual, ILayoutLeafProvider leafProvider,
                                  double minRadius, AdornerDecorator titleLabel,
                                  Size arrangeSize, OutCodes side, double r,
                                  double theta, bool wide)
         {
-            // [3019506] Use decorator rather then labelControl to layout title
+            // Use decorator rather then labelControl to layout title
             var heightToUse = arrangeSize.Height - titleLabel.DesiredSize.Height;
             // Clamped so a title taller than the arrange size yields a zero-height area instead of
             // a negative one.
             heightToUse = Math.Max(0, heightToUse);
-            // [3019506] Use decorator rather then labelControl to layout title
+            // Use decorator rather then labelControl to layout title
             var center = new Point(arrangeSize.Width/2, heightToUse/2 + titleLabel.DesiredSize.Height);
 
             CenterPoint = center;
@@ -69,7 +69,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             layoutLinks(leafProvider.Links, arrangeSize);
             if (conclusion)
             {
-                // [3019506] Use decorator rather then labelControl to layout title
+                // Use decorator rather then labelControl to layout title
                 if (titleLabel.DesiredSize.Height > arrangeSize.Height/2 - minRadius)
                 {
                     titleLabel.Visibility = Visibility.Hidden;
@@ -94,7 +94,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                 Canvas.SetTop(titleLabel, 0);
             }
 
-            // [3019506] Use decorator rather then labelControl to layout title
+            // Use decorator rather then labelControl to layout title
             Canvas.SetLeft(titleLabel, (arrangeSize.Width - titleLabel.DesiredSize.Width)/2);
         }
 
@@ -179,7 +179,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                 if (!okayToLayout)
                 {
                     // sometimes the nodes are so big that they'll intercept the top and bottom... so this is 
-                    // going to see if the node will still fit when at first it does not look like it will. [2727160]
+                    // going to see if the node will still fit when at first it does not look like it will.
                     radius = minRadius + 2;
                     if (radius < arrangeArea.Width / 2)
                     {
@@ -188,7 +188,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                     }
                     if (!okayToLayout && leafProvider.NodeCount > 0)
                     {
-                        //[3600356] because of bad UI alignment, the layout should be passed into
+                        // because of bad UI alignment, the layout should be passed into
                         // this function before continuing.
                         
                         return emergencyTwoLayout(leafProvider, minRadius, arrangeArea);
