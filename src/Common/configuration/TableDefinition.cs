@@ -150,18 +150,17 @@ namespace Common.configuration
 		private void parseTable(XmlTextReader xmlDoc, TableDefinition tab)
 		{
 			if (xmlDoc.HasAttributes)
-				if (xmlDoc.HasAttributes)
+			{
+				xmlDoc.MoveToFirstAttribute();
+				do
 				{
-					xmlDoc.MoveToFirstAttribute();
-					do
-					{
-						if (!parseTableAttribute(xmlDoc.Name, xmlDoc.Value, tab))
-							Console.Out.WriteLine("Unknown <table> attribute: " + xmlDoc.Name);
-					}
-					while (xmlDoc.MoveToNextAttribute());
-
-					xmlDoc.MoveToElement();
+					if (!parseTableAttribute(xmlDoc.Name, xmlDoc.Value, tab))
+						Console.Out.WriteLine("Unknown <table> attribute: " + xmlDoc.Name);
 				}
+				while (xmlDoc.MoveToNextAttribute());
+
+				xmlDoc.MoveToElement();
+			}
 
 			string currentElement = null;
 
