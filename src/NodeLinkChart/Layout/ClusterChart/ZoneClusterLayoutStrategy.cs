@@ -1871,37 +1871,34 @@ namespace NodeLinkChart.Layout.ClusterChart
                 {
                     if (currentParent != null && currHin != null)
                     {
-                        if (currentParent != null && currHin != null)
-                        {
-                            currHin.Hidden = false;
-                            double loc = (currLoc + currSpot) / 2;
+                        currHin.Hidden = false;
+                        double loc = (currLoc + currSpot) / 2;
 
-                            // if this location is less than the previous zone's end, move it.  hard bound at the end of the area to prevent
-                            if (loc <= prevEnd || loc - lengtherMaker(currHin.node.getNodeSize()) / 2 - _interzoneGap < prevEnd)
-                                loc = prevEnd + _interzoneGap + lengtherMaker(currHin.node.getNodeSize()) / 2;
-                            // Records the label's center, not its end, so the next item is checked
-                            // against that.
-                            prevEnd = loc;
+                        // if this location is less than the previous zone's end, move it.  hard bound at the end of the area to prevent
+                        if (loc <= prevEnd || loc - lengtherMaker(currHin.node.getNodeSize()) / 2 - _interzoneGap < prevEnd)
+                            loc = prevEnd + _interzoneGap + lengtherMaker(currHin.node.getNodeSize()) / 2;
+                        // Records the label's center, not its end, so the next item is checked
+                        // against that.
+                        prevEnd = loc;
                             
-                            switch (side)
-                            {
-                                case OutCodes.Top:
-                                case OutCodes.Bottom:
-                                    currHin.location = new Point(loc, s.interAvail.Top + s.intermediateDepth / 2);
-                                    Size nodeSize = currHin.node.getNodeSize();
+                        switch (side)
+                        {
+                            case OutCodes.Top:
+                            case OutCodes.Bottom:
+                                currHin.location = new Point(loc, s.interAvail.Top + s.intermediateDepth / 2);
+                                Size nodeSize = currHin.node.getNodeSize();
 
-                                    // A label that does not fit in the band's depth is hidden
-                                    // rather than clipped.
-                                    if (nodeSize.Height > s.interAvail.Height)
-                                        currHin.Hidden = true;
-                                    break;
-                                case OutCodes.Right:
-                                case OutCodes.Left:
-                                    currHin.location = new Point(s.interAvail.Left + s.intermediateDepth / 2, loc);
-                                    if (currHin.node.getNodeSize().Width > s.interAvail.Width)
-                                        currHin.Hidden = true;
-                                    break;
-                            }
+                                // A label that does not fit in the band's depth is hidden
+                                // rather than clipped.
+                                if (nodeSize.Height > s.interAvail.Height)
+                                    currHin.Hidden = true;
+                                break;
+                            case OutCodes.Right:
+                            case OutCodes.Left:
+                                currHin.location = new Point(s.interAvail.Left + s.intermediateDepth / 2, loc);
+                                if (currHin.node.getNodeSize().Width > s.interAvail.Width)
+                                    currHin.Hidden = true;
+                                break;
                         }
 
                         currentParent = null;
@@ -1984,32 +1981,29 @@ namespace NodeLinkChart.Layout.ClusterChart
             // Places the label of the final run, which the loop leaves pending.
             if (currentParent != null && currHin != null)
             {
-                if (currentParent != null && currHin != null)
+                currHin.Hidden = false;
+                double loc = (currLoc + currSpot) / 2;
+
+                // if this location is less than the previous zone's end, move it.  hard bound at the end of the area to prevent
+                if (loc <= prevEnd || loc - lengtherMaker(currHin.node.getNodeSize()) / 2 - _interzoneGap < prevEnd)
+                    loc = prevEnd + _interzoneGap + lengtherMaker(currHin.node.getNodeSize()) / 2;
+
+                switch (side)
                 {
-                    currHin.Hidden = false;
-                    double loc = (currLoc + currSpot) / 2;
-
-                    // if this location is less than the previous zone's end, move it.  hard bound at the end of the area to prevent
-                    if (loc <= prevEnd || loc - lengtherMaker(currHin.node.getNodeSize()) / 2 - _interzoneGap < prevEnd)
-                        loc = prevEnd + _interzoneGap + lengtherMaker(currHin.node.getNodeSize()) / 2;
-
-                    switch (side)
-                    {
-                        case OutCodes.Top:
-                        case OutCodes.Bottom:
-                            currHin.location = new Point(loc, s.interAvail.Top + s.intermediateDepth / 2);
-                            if (currHin.node.getNodeSize().Height > s.interAvail.Height)
-                                currHin.Hidden = true;
-                            break;
-                        case OutCodes.Right:
-                        case OutCodes.Left:
-                            currHin.location = new Point(s.interAvail.Left + s.intermediateDepth / 2, loc);
-                            if (currHin.node.getNodeSize().Width > s.interAvail.Width)
-                                currHin.Hidden = true;
-                            break;
-                    }
-                    
+                    case OutCodes.Top:
+                    case OutCodes.Bottom:
+                        currHin.location = new Point(loc, s.interAvail.Top + s.intermediateDepth / 2);
+                        if (currHin.node.getNodeSize().Height > s.interAvail.Height)
+                            currHin.Hidden = true;
+                        break;
+                    case OutCodes.Right:
+                    case OutCodes.Left:
+                        currHin.location = new Point(s.interAvail.Left + s.intermediateDepth / 2, loc);
+                        if (currHin.node.getNodeSize().Width > s.interAvail.Width)
+                            currHin.Hidden = true;
+                        break;
                 }
+                    
 
                 currentParent = null;
                 currHin = null;
