@@ -383,11 +383,11 @@ namespace NodeLinkChart.Layout.ClusterChart
                             // slideAlongNode throws for counterclockwise sweeps. This call is only
                             // reached through the internal entry point, which always passes
                             // clockwise.
-                            var weirdPlacement = slideAlongNode(newRho, radius, nodeWidth, nodeHeight, prev, clockwise, out rect2, halfErrorGap);
+                            var alongNodeRho = slideAlongNode(newRho, radius, nodeWidth, nodeHeight, prev, clockwise, out rect2, halfErrorGap);
                             // clockwiseDistance gives an angular distance in [0, 2π). The
                             // along-node candidate is used only if it stays closer to the starting
                             // angle than the slid one.
-                            if (clockwiseDistance(newRho, weirdPlacement) < clockwiseDistance(newRho, rho))
+                            if (clockwiseDistance(newRho, alongNodeRho) < clockwiseDistance(newRho, rho))
                             {
                                 for (var test0 = _leaves.Count - 1; test0 >= Math.Max(0, _leaves.Count - MAX_TEST_BACK); test0--)
                                 {
@@ -395,7 +395,7 @@ namespace NodeLinkChart.Layout.ClusterChart
                                     {
                                         var intersect2 = _leaves[test0].placement;
                                         intersect2.Inflate(halfErrorGap * 2, halfErrorGap * 2);
-                                        weirdPlacement = slideNode(weirdPlacement, radius, nodeWidth, nodeHeight, intersect2, clockwise, out rect2, halfErrorGap);
+                                        alongNodeRho = slideNode(alongNodeRho, radius, nodeWidth, nodeHeight, intersect2, clockwise, out rect2, halfErrorGap);
                                         break;
                                     }
                                 }
@@ -403,12 +403,12 @@ namespace NodeLinkChart.Layout.ClusterChart
                                 {
                                     var intersect3 = gapRect;
                                     intersect3.Inflate(halfErrorGap * 2, halfErrorGap * 2);
-                                    weirdPlacement = slideNode(weirdPlacement, radius, nodeWidth, nodeHeight, intersect3, clockwise, out rect2, halfErrorGap);
+                                    alongNodeRho = slideNode(alongNodeRho, radius, nodeWidth, nodeHeight, intersect3, clockwise, out rect2, halfErrorGap);
                                 }
                             }
-                            if (clockwiseDistance(newRho, weirdPlacement) < clockwiseDistance(newRho, rho))
+                            if (clockwiseDistance(newRho, alongNodeRho) < clockwiseDistance(newRho, rho))
                             {
-                                rho = weirdPlacement;
+                                rho = alongNodeRho;
                                 placement = rect2;
                             }
                         }
