@@ -857,7 +857,7 @@ namespace NodeLinkChart.Visual
             // which covers the tooltip-fade delay.
             holder.Opacity = 0;
             _animationCanvas = holder;
-            opiginalPiece = nv;
+            originalPiece = nv;
 
             BareNodeVisual bareNodeVisual = nv as BareNodeVisual;
             // A node with a fading tooltip waits 250 ms before the move so the tooltip does not
@@ -1178,7 +1178,7 @@ namespace NodeLinkChart.Visual
         bool seenAnUpdate = false;
         Panel _animationCanvasParent = null;
         Canvas _animationCanvas = null;
-        ISimpleNodeVisual opiginalPiece = null;
+        ISimpleNodeVisual originalPiece = null;
         DispatcherTimer _tick_timer = null;
         Rectangle _tick_rect;
 	    ISimpleNodeVisual _tick_nv;

@@ -1116,7 +1116,7 @@ namespace NodeLinkChart.Layout.ClusterChart
             }
         }
         #endregion
-        #region Zone Cluster Placemetn
+        #region Zone Cluster Placement
 
         /// <summary>
         /// The steps run in order. Where collapsed zones go changes the counts and maxDim, these

@@ -72,7 +72,7 @@ namespace NodeLinkChart.Visual.ClusterChart
             else if (e.NewValue is CategoricalRampLegendModel)
             {
                leg.Children.Remove(leg._categoricalRampLegend);
-               CategoricalRampVisual crv = leg.generateCetagoricalRampFromBNV(e.NewValue as CategoricalRampLegendModel) ?? leg._categoricalRampLegend;
+               CategoricalRampVisual crv = leg.generateCategoricalRampFromBNV(e.NewValue as CategoricalRampLegendModel) ?? leg._categoricalRampLegend;
 
                if (crv != null)
                {
@@ -131,7 +131,7 @@ namespace NodeLinkChart.Visual.ClusterChart
          }
       }
 
-      private CategoricalRampVisual generateCetagoricalRampFromBNV(CategoricalRampLegendModel model)
+      private CategoricalRampVisual generateCategoricalRampFromBNV(CategoricalRampLegendModel model)
       {
          if(_categoricalRampLegend == null)
          {
