@@ -1035,20 +1035,7 @@ namespace NodeLinkChart.Layout.ClusterChart
         /// </summary>
         private double determineMaxIntermediateSize(OutCodes side, Lengther lengthOf, double currMax, bool root)
         {
-            if (_sides[side].children.Count > 0)
-            {
-                foreach (TIntermediateInfo inter in _sides[side].children)
-                {
-                    ClusterIntermediateNodeVisual clusterVis = inter.node as ClusterIntermediateNodeVisual;
-                    if (inter.node is ClusterIntermediateNodeVisual)
-                    {
-                        currMax = Math.Max(currMax, lengthOf(clusterVis.getNodeSize()));
-
-                        if (inter.children.Count > 0)
-                            currMax = maxNestedIntermediateSize(inter.children, lengthOf, currMax);
-                    }
-                }
-            }
+            currMax = maxNestedIntermediateSize(_sides[side].children, lengthOf, currMax);
 
             foreach (TZoneInfo zone in _sides[side].zones)
             {
