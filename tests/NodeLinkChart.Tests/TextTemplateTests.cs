@@ -17,6 +17,9 @@ public class TextTemplateTests
             StringUtils.ReplaceColumnText("{name} {chg~d1} {chg~c} {nope} {~if:ntype=company,\"then, with comma\",\"else\"}", beta, null, null));
         Assert.Equal("else 4.0 4.0",
             StringUtils.ReplaceColumnText("{~if:ntype=sector,\"then\",\"else\"} {chg~c~d1} {chg~d1~c}", beta, null, null));
+        Assert.Equal("Beta", StringUtils.ReplaceColumnText("Beta", beta, null, null));
+        // A specifier -1nmm shows n decimals, then the rest of the last decimal in m-ths.
+        Assert.Equal("1.23 1/2", StringUtils.formatFloat(1.2345, -1208, true));
     }
 
     [Fact]

@@ -73,10 +73,10 @@ namespace Common.utilities
 			if (text.Length == 0)
 				return text;
 
-			// Find the first opening brace.
+			// Find the first opening brace; text without one is returned unchanged.
 			int nextOpen = text.IndexOf("{");
 
-			while ((nextOpen = ReplaceColumnAt(text, out text, nextOpen, data, formatting, links, limit)) >= 0) ;
+			while (nextOpen >= 0 && (nextOpen = ReplaceColumnAt(text, out text, nextOpen, data, formatting, links, limit)) >= 0) ;
 
 			return text;
 		}
@@ -834,7 +834,7 @@ namespace Common.utilities
 						sFrac = sFrac.Substring(1);
 				}
 
-				result = string.Format("{0:F}{1}", n,
+				result = string.Format("{0:F" + n + "}{1}",
 					sign * integer * Math.Pow(10, -n), sFrac);
 			}
 			else if (-3000 < D && D < -2000)
