@@ -206,14 +206,12 @@ namespace Common.data
                             else					// not last col, just grab up to the comma
                             {
                                 col = strCSVLine.Substring(i, j - i);
-                                cols.Add(col);
                                 i = j;
                             }
 
                         }
 
-                        // Reached on both paths, so in the unquoted fallback the field is added a
-                        // second time.
+                        // Reached on both paths; the unquoted fallback adds its field only here.
                         col = col.Replace("\"\"", "\"");	// replace double quotes with a single double quote
                         cols.Add(col);
 
