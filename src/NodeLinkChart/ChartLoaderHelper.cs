@@ -82,6 +82,8 @@ namespace NodeLinkChart
                 Console.WriteLine("ERROR: " + e.Message);
                 if (_outputLabel != null)
                     _outputLabel.Text += "ERROR: " + e.Message;
+                // A composite or playback file that fails partway has paused logging.
+                _chart.resumeLogging();
             }
             // Cleared so later calls made without an output box don't write into this one.
             _outputLabel = null;
@@ -149,7 +151,7 @@ namespace NodeLinkChart
                             }
                         }
                     }
-                    else if (pieces[0] == "xmldata" && pieces.Length >= 3)
+                    else if (pieces[0] == "xmldata" && pieces.Length >= 2)
                     {
                         String dataxml = File.ReadAllText(path + "\\" + pieces[1].Trim(), System.Text.Encoding.UTF8);
                         Version dataVer = this._dataSchemaVers;
@@ -311,7 +313,7 @@ namespace NodeLinkChart
                         }
                         SendXml(scratch, scratchVers);
                     }
-                    else if (pieces2[0] == "xmldata" && pieces2.Length >= 3)
+                    else if (pieces2[0] == "xmldata" && pieces2.Length >= 2)
                     {
                         scratch = File.ReadAllText(path + "\\" + pieces2[1].Trim(), System.Text.Encoding.UTF8);
                         scratchVers = this._dataSchemaVers;
