@@ -29,4 +29,17 @@ public class GraphTests
         Assert.Equal(new[] { "A", "B", "E" }, PearlExample.Targets(chart.Node("S1")));
         Assert.Equal(2, chart.Node("S1").GetDataValue("more"));
     }
+
+    [Fact]
+    public void ACleanedUpRootNoLongerFollowsTheLinkTable()
+    {
+        PearlExample chart = new PearlExample();
+        int changes = 0;
+        chart.Root.Changed += (sender, e) => changes++;
+
+        chart.Root.cleanUp();
+        chart.Add(PearlExample.Links, "L7,S2,A,2,own");
+
+        Assert.Equal(0, changes);
+    }
 }

@@ -123,6 +123,12 @@ namespace NodeLinkChart.Model
             if (dataSet != null)
             {
                 dataSet.Tables.CollectionChanged -= TablesChanged;
+                // Detached from the link table that the last build listens to.
+                DataTableEx linkTableEx = dataSet.Tables.Contains(_linkTableName) ? dataSet.Tables[_linkTableName] as DataTableEx : null;
+                if (linkTableEx != null)
+                {
+                    linkTableEx.RowsAdded -= this.linkTableEx_RowsAdded;
+                }
             }
             if (_colorRamps != null)
             {
