@@ -64,8 +64,8 @@ namespace JalvoRa.DataGridView
 }
 
 	/// <summary>
-	/// Compares through IComparer or IComparable on x, once for each sort column, with the result
-	/// negated for descending columns.
+	/// Compares the rows' values of each sort column through IComparer or IComparable on x's value,
+	/// with the result negated for descending columns.
 	/// </summary>
 	public class DefaultGridViewComparer : GridViewCustomMultiComparer
 	{
@@ -76,19 +76,22 @@ namespace JalvoRa.DataGridView
 			//loop through the list in the given order depending on which are the sorting columns, sort by column and direction
 			foreach (object sortColumn in GetSortColumnList())
 			{
-				// IComparer takes priority over IComparable when x implements both.
-				IComparer comparer = x as IComparer;
+				// Each pass compares the rows' values of the sort column, the property that it names.
+				object vx = TypeDescriptor.GetProperties(x)[sortColumn.ToString()].GetValue(x);
+				object vy = TypeDescriptor.GetProperties(y)[sortColumn.ToString()].GetValue(y);
+				// IComparer takes priority over IComparable when the value implements both.
+				IComparer comparer = vx as IComparer;
 				if(comparer != null)
 				{
 					if (_sortingColumns[sortColumn] == ListSortDirection.Ascending)
-						returnVal = comparer.Compare(x, y);
+						returnVal = comparer.Compare(vx, vy);
 					else
-						returnVal = -1 * comparer.Compare(x, y);
-				} else if(x is IComparable) {
+						returnVal = -1 * comparer.Compare(vx, vy);
+				} else if(vx is IComparable) {
 					if (_sortingColumns[sortColumn] == ListSortDirection.Ascending)
-						returnVal = ((IComparable)x).CompareTo(y);
+						returnVal = ((IComparable)vx).CompareTo(vy);
 					else
-						returnVal = -1 * ((IComparable)x).CompareTo(y);
+						returnVal = -1 * ((IComparable)vx).CompareTo(vy);
 				} else
 					throw new ArgumentException("FAILED comparing " + sortColumn + "\nInvalid parameters for comparison.  Property must implement either IComparer or IComparable, otherwise write your own custom comparison to use");
 
