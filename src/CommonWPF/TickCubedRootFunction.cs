@@ -15,12 +15,6 @@ namespace CommonWPF
             if(minRange == maxRange)
                 return 0;
 
-            // Values outside the range are clamped to 0 or 1 before any cube root is taken.
-            if (val < minRange)
-                return 0;
-            if (val > maxRange)
-                return 1;
-
             double temp;
             if (minRange > maxRange)
             {
@@ -28,6 +22,12 @@ namespace CommonWPF
                 minRange = maxRange;
                 maxRange = temp;
             }
+
+            // Values outside the range are clamped to 0 or 1 before any cube root is taken.
+            if (val < minRange)
+                return 0;
+            if (val > maxRange)
+                return 1;
 
                // Look at acdm_util.cpp for C++ implementation
 

@@ -13,11 +13,6 @@ namespace CommonWPF
             // This guard avoids dividing by zero when the range is empty.
             if(minRange == maxRange)
                 return 0;
-            if (val < minRange)
-                return 0;
-            if (val > maxRange)
-                return 1;
-
             double temp;
             if (minRange > maxRange)
             {
@@ -25,6 +20,11 @@ namespace CommonWPF
                 minRange = maxRange;
                 maxRange = temp;
             }
+
+            if (val < minRange)
+                return 0;
+            if (val > maxRange)
+                return 1;
 
 
             double result = Math.Abs(((double)val - minRange) / (maxRange - minRange));

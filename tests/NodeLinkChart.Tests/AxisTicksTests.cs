@@ -16,4 +16,12 @@ public class AxisTicksTests
         ticks.SetMinMaxLength(-3, 12, 0, true, false);
         Assert.Equal(new[] { -5.0, 15.0 }, new[] { ticks.GetMinRange(), ticks.GetMaxRange() });
     }
+
+    [Fact]
+    public void AReversedRangeScalesAValueInsideItAsTheRangeInOrderDoes()
+    {
+        TickFormat reversed = new TickFormat();
+        reversed.SetMinMax(20, 10);
+        Assert.Equal(0.2, reversed.GetScaledValue(12), 9);
+    }
 }
