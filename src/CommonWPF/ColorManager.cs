@@ -74,10 +74,11 @@ namespace CommonWPF
 				case PrintColorScheme.Color:
 				case PrintColorScheme.Grayscale:
 					return inColor;
+				// The background is the opposite of the foreground, so printed text stays visible.
 				case PrintColorScheme.InvertedGrayscale:
-					return System.Windows.Media.Colors.White;
-				case PrintColorScheme.Mono:
 					return System.Windows.Media.Colors.Black;
+				case PrintColorScheme.Mono:
+					return System.Windows.Media.Colors.White;
 			    default:
 			        return inColor;
 			}
