@@ -506,9 +506,11 @@ namespace NodeLinkChart.Visual
                     case TextFormat.Type.ColoredRun:
                         {
                             
-                            // Only computes the substring; the colored run text is not added to
-                            // the link.
+                            // The colored run is added to the link in its change type's color.
                             runText = textToParse.Substring(changeInfo.StartChar +f.StartChar , changeInfo.EndChar +f.StartChar - (changeInfo.StartChar + f.StartChar));
+                            ColoredRun cr = new ColoredRun(runText);
+                            cr.TextColor = tcp.getTextColor(changeInfo.ChangeType);
+                            cs.Inlines.Add(cr);
                             break;
                         }
                     case TextFormat.Type.Image:
