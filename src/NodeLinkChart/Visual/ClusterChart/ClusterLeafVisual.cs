@@ -122,6 +122,16 @@ namespace NodeLinkChart.Visual.ClusterChart
             ShortTitle = val;
          }
 
+         // Read before the size value, so that updateSize caps the tile with it.
+         double maxLeafsizeFactor = 1;
+         if (model.getPropertyValue<double>("maxleafsizefactor", out maxLeafsizeFactor))
+         {
+            // Zero would shrink every tile to the minimum size, so it is ignored. A negative value
+            // is used as its absolute value.
+            if (maxLeafsizeFactor != 0)
+               MaxSizeFactor = Math.Abs(maxLeafsizeFactor);
+         }
+
          double normalizedSize;
          // The property names the data column that holds the size value. The size changes only
          // when that column exists for this element.
@@ -136,15 +146,6 @@ namespace NodeLinkChart.Visual.ClusterChart
                NormalizedSize = normalizedSize;
                updateSize();
             }
-         }
-
-         double maxLeafsizeFactor = 1;
-         if (model.getPropertyValue<double>("maxleafsizefactor", out maxLeafsizeFactor))
-         {
-            // Zero would shrink every tile to the minimum size, so it is ignored. A negative value
-            // is used as its absolute value.
-            if (maxLeafsizeFactor != 0)
-               MaxSizeFactor = Math.Abs(maxLeafsizeFactor);
          }
 
       }
