@@ -292,25 +292,33 @@ namespace JalvoRa.DataGridView
             if (pgUp != null)
             {
                 pgUp.Click += pgUp_Click;
-                pgUp.SetBinding(UIElement.VisibilityProperty, showPagingBinding);
                 Binding isAtTopBinding = new Binding("IsAtTop");
                 isAtTopBinding.Source = this;
                 isAtTopBinding.Converter = negativeConverter;
-                // This second binding on Visibility replaces the paging binding set just above, so
-                // the button's visibility follows only IsAtTop.
-                pgUp.SetBinding(UIElement.VisibilityProperty, isAtTopBinding);
+                // A second binding on Visibility would replace the first, so the paging inputs and
+                // IsAtTop go into one binding.
+                MultiBinding pgUpBinding = new MultiBinding();
+                pgUpBinding.Converter = showPagingBinding.Converter;
+                foreach (BindingBase input in showPagingBinding.Bindings)
+                    pgUpBinding.Bindings.Add(input);
+                pgUpBinding.Bindings.Add(isAtTopBinding);
+                pgUp.SetBinding(UIElement.VisibilityProperty, pgUpBinding);
             }
 
             Button pgDown = GetTemplateChild("PART_PageDown") as Button;
             if (pgDown != null)
             {
                 pgDown.Click += pgDown_Click;
-                pgDown.SetBinding(UIElement.VisibilityProperty, showPagingBinding);
                 Binding isAtBottomBinding = new Binding("IsAtBottom");
                 isAtBottomBinding.Source = this;
                 isAtBottomBinding.Converter = negativeConverter;
-                // Likewise replaces the paging binding; visibility follows only IsAtBottom.
-                pgDown.SetBinding(UIElement.VisibilityProperty, isAtBottomBinding);
+                // Likewise one binding for the paging inputs and IsAtBottom.
+                MultiBinding pgDownBinding = new MultiBinding();
+                pgDownBinding.Converter = showPagingBinding.Converter;
+                foreach (BindingBase input in showPagingBinding.Bindings)
+                    pgDownBinding.Bindings.Add(input);
+                pgDownBinding.Bindings.Add(isAtBottomBinding);
+                pgDown.SetBinding(UIElement.VisibilityProperty, pgDownBinding);
             }
 
             TextBlock title = GetTemplateChild("PART_Title") as TextBlock;

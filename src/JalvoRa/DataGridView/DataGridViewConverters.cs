@@ -7,7 +7,7 @@ using System.Windows.Data;
 
 namespace JalvoRa.DataGridView
 {
-    /// <summary>Visible only when every input (AllowPaging, IsPagable) is Visible.</summary>
+    /// <summary>Visible only when every input (AllowPaging, IsPagable, not at the end) is Visible.</summary>
     public sealed class ShowPagingConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
