@@ -295,14 +295,7 @@ namespace JalvoRa.DataGridView
                 Binding isAtTopBinding = new Binding("IsAtTop");
                 isAtTopBinding.Source = this;
                 isAtTopBinding.Converter = negativeConverter;
-                // A second binding on Visibility would replace the first, so the paging inputs and
-                // IsAtTop go into one binding.
-                MultiBinding pgUpBinding = new MultiBinding();
-                pgUpBinding.Converter = showPagingBinding.Converter;
-                foreach (BindingBase input in showPagingBinding.Bindings)
-                    pgUpBinding.Bindings.Add(input);
-                pgUpBinding.Bindings.Add(isAtTopBinding);
-                pgUp.SetBinding(UIElement.VisibilityProperty, pgUpBinding);
+                pgUp.SetBinding(UIElement.VisibilityProperty, withPagingInputs(showPagingBinding, isAtTopBinding));
             }
 
             Button pgDown = GetTemplateChild("PART_PageDown") as Button;
@@ -312,13 +305,7 @@ namespace JalvoRa.DataGridView
                 Binding isAtBottomBinding = new Binding("IsAtBottom");
                 isAtBottomBinding.Source = this;
                 isAtBottomBinding.Converter = negativeConverter;
-                // Likewise one binding for the paging inputs and IsAtBottom.
-                MultiBinding pgDownBinding = new MultiBinding();
-                pgDownBinding.Converter = showPagingBinding.Converter;
-                foreach (BindingBase input in showPagingBinding.Bindings)
-                    pgDownBinding.Bindings.Add(input);
-                pgDownBinding.Bindings.Add(isAtBottomBinding);
-                pgDown.SetBinding(UIElement.VisibilityProperty, pgDownBinding);
+                pgDown.SetBinding(UIElement.VisibilityProperty, withPagingInputs(showPagingBinding, isAtBottomBinding));
             }
 
             TextBlock title = GetTemplateChild("PART_Title") as TextBlock;
@@ -333,6 +320,20 @@ namespace JalvoRa.DataGridView
                 titleVisibilityBinding.Converter = new TextToVisibilityConverter();
                 title.SetBinding(UIElement.VisibilityProperty, titleVisibilityBinding);
             }
+        }
+
+        /// <summary>
+        /// The paging inputs and one more input in one binding, since a second binding on a page
+        /// button's Visibility would replace the first.
+        /// </summary>
+        private static MultiBinding withPagingInputs(MultiBinding showPagingBinding, Binding input)
+        {
+            MultiBinding binding = new MultiBinding();
+            binding.Converter = showPagingBinding.Converter;
+            foreach (BindingBase pagingInput in showPagingBinding.Bindings)
+                binding.Bindings.Add(pagingInput);
+            binding.Bindings.Add(input);
+            return binding;
         }
 
         #endregion
